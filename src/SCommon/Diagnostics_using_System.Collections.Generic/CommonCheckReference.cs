@@ -2,19 +2,11 @@ using ArchitectureLayer.Architecture.Attributes;
 using ArchitectureLayer.Services;
 using ATV71Dtm.Drive.DeviceServices.Common;
 using ATV71Dtm.Drive.DeviceServices.Common.Tools;
-using DD.Comm.Modbus.ATEL.Port;
-using DD.Comm.Protocols.CANOPEN.Port;
-using DD.DD_Kernel;
-using DD.DD_Kernel.Tools;
 using DD.SysDev.Architecture;
-using FunctionsManager.Devices.Architecture;
 using log4net;
 using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Model;
-using ParametersManager.Valorizations.Model.Parameter;
-using ProtocolsManager.Protocol.Modbus;
-using ProtocolsManager.Protocols;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,8 +14,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using ATV71CommonMessageBox;
 using ATV71Dtm.Drive.DeviceServices.Common.Modbus;
-using ATV71Dtm.Drive.DeviceServices.Modbus.CanOpen;
-using RsxDtm.OB.DeviceServices.Modbus.CAN.OpenBus313M;
 
 namespace ATV71SystemCommonServices.CommonIdentification
 {

@@ -6,11 +6,8 @@ namespace ATV71SystemCommonServices.src.Compare
     using System.Xml;
     using ArchitectureLayer.Architecture;
     using ArchitectureLayer.Services;
-    using ArchitectureMessages;
     using DD.SysDev.Architecture;
-    using FilesManager;
     using GUIManager.Architecture;
-    using GUILibraryInterfaces.PropertiesDescription;
     using log4net;
     using log4net.Config;
     using ParametersManager.Architecture;
@@ -22,7 +19,6 @@ namespace ATV71SystemCommonServices.src.Compare
     using ParametersManager.Valorizations.Groups;
     using ParametersManager.Valorizations.Parameters;
     using Ps2ParametersManager;
-	using ATV71Dtm.Drive.DeviceServices.Common.Modbus.Communication;
     using ATV71Dtm.Drive.DeviceServices.Common.Tools;
     using ATV71Dtm.Drive.DeviceServices.Common.Modbus.Tools;
 

@@ -8,11 +8,9 @@ using ArchitectureLayer.Architecture;
 using DD.SysDev.Architecture;
 using DD.SysDev.System;
 
-using GUIDeviceLibrary.View.WPFexpander;
 
 using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Attributes;
-using ParametersManager.Valorizations.PropertyPersists;
 
 using ATV71SystemCommonServices;
 

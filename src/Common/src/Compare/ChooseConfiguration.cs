@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using ATV71SystemCommonServices.ParametersManagerTools;
-using FunctionsManager.Functions.User;
 using GUILibraryInterfaces.DialogBox;
 
 namespace ATV71SystemCommonServices.src.Compare

@@ -11,7 +11,6 @@ using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Configurations;
 using ArchitectureLayer.Architecture;
 using DD.FM.Architecture;
-using DD.FM.Tools;
 using ParametersManager.Valorizations.Model;
 using ATV71Dtm.Drive.DeviceServices.Common;
 using ATV71Dtm.Drive.DeviceServices.Common.Modbus.Tools;

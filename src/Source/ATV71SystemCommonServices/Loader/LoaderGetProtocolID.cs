@@ -1,7 +1,6 @@
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Services;
 using DD.SysDev.Architecture;
-using ParametersManager.Value;
 using DD.SysDev.System;
 
 namespace ATV71SystemCommonServices.Loader

@@ -4,7 +4,6 @@ using Ps2ParametersManager;
 namespace ATV71SystemCommonServices.Loader
 {
     using ArchitectureLayer.Services;
-    using DD.DD_Kernel;
     using DD.SysDev.Architecture;
     using DD.SysDev.System;
     using ParametersManager.Valorizations;

@@ -8,7 +8,6 @@ using log4net;
 using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Parameters;
-using ParametersManager.Valorizations.Values;
 using RsxDtm.OB.DeviceServices;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using ArchitectureLayer.Services;
-using DD = DTMDevices;
 
 namespace ATV71SystemCommonServices.Common
 {

@@ -1,6 +1,5 @@
 using System;
 using ArchitectureLayer.Services;
-using DD = DTMDevices;
 namespace ATV71SystemCommonServices.src.Compare
 {
     class RemoveProjectCompare : SynchronousService

@@ -12,7 +12,6 @@ using ParametersManager.Valorizations.Configurations;
 using ParametersManager.Valorizations.Model;
 using ParametersManager.Valorizations.Parameters;
 using Ps2ParametersManager;
-using DD = DTMDevices;
 
 namespace ATV71SystemCommonServices.Loader
 {

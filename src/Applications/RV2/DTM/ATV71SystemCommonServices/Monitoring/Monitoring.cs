@@ -1,7 +1,6 @@
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Services;
 using ATV71Dtm.Drive.DeviceServices.Common.Connect;
-using DD = DTMDevices;
 
 namespace ATV71SystemCommonServices.Monitoring
 {
