@@ -79,7 +79,7 @@ namespace ATV71Host
                     if (attribute == null) Console.WriteLine("no such attribute");
                     else if (words[0] == "set" && !attribute.ChangeFromString(null, words.Last())) Console.WriteLine("value refused");
                     else Console.WriteLine(Kernel.Format(attribute.AsObject()));
-                    return attribute == null ? previous : attribute.AsObject();
+                    return previous;
             }
             object[] arguments = words.Skip(1).Select(w => w == "$" ? previous : w.StartsWith("@") ? File.ReadAllText(w.Substring(1)) : (object)w).ToArray();
             object[] given = (object[])arguments.Clone();
