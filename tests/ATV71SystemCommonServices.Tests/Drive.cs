@@ -3,6 +3,8 @@ using ParametersManager.Valorizations;
 using DD.SysDev.Architecture;
 using ParametersManager.Valorizations.Attributes;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ATV71SystemCommonServices.Tests
 {
     /// <summary>The shipped description, built as the host builds it, with short ways to reach it.</summary>
