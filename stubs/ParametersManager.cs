@@ -394,8 +394,10 @@ namespace ParametersManager.Services
         protected virtual string GetEditModeIncrementedValue(IAttribute relatedAttribute, string oldEditModeValue) { return Step(relatedAttribute, oldEditModeValue, 1); }
         protected virtual string GetEditModeDecrementedValue(IAttribute relatedAttribute, string oldEditModeValue) { return Step(relatedAttribute, oldEditModeValue, -1); }
 
+        protected virtual bool IsValueInRangeOfAttribute(IAttribute relatedAttribute, string editModeValueToCheck) { return InRange(relatedAttribute, editModeValueToCheck); }
+
         /// <summary>Whether the value lies within the MinValue and MaxValue of the attribute's parameter.</summary>
-        protected virtual bool IsValueInRangeOfAttribute(IAttribute relatedAttribute, string editModeValueToCheck)
+        static bool InRange(IAttribute relatedAttribute, string editModeValueToCheck)
         {
             decimal value;
             if (!decimal.TryParse(editModeValueToCheck, NumberStyles.Number, CultureInfo.InvariantCulture, out value)) return false;
@@ -411,12 +413,13 @@ namespace ParametersManager.Services
             return relatedAttribute.ChangeFromString(sender, newEditModeValue);
         }
 
+        /// <summary>The value one step up or down, checked against the range as it is (not through an override).</summary>
         string Step(IAttribute relatedAttribute, string value, int step)
         {
             decimal number;
             if (!decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out number)) return null;
             string next = (number + step).ToString(CultureInfo.InvariantCulture);
-            return IsValueInRangeOfAttribute(relatedAttribute, next) ? next : null;
+            return InRange(relatedAttribute, next) ? next : null;
         }
     }
 }
