@@ -380,7 +380,8 @@ namespace ParametersManager.Services
         }
 
         protected virtual string GetDisplayModeValueOfAttribute(IAttribute relatedAttribute) { return relatedAttribute.AsDisplayedValue(); }
-        protected virtual string GetEditModeValueOfAttribute(IAttribute relatedAttribute) { return relatedAttribute.AsString(); }
+        /// <summary>The value as it is edited: an enum by its displayed value.</summary>
+        protected virtual string GetEditModeValueOfAttribute(IAttribute relatedAttribute) { return relatedAttribute.AsDisplayedValue(); }
         protected virtual string GetEditModeValueFromRawValue(IAttribute relatedAttribute, string rawValue) { return rawValue; }
         protected virtual string GetRawValueFromDisplayModeValue(IAttribute relatedAttribute, string displayModeValue) { return displayModeValue; }
         protected virtual string GetRawValueFromEditModeValue(IAttribute relatedAttribute, string editModeValue) { return editModeValue; }

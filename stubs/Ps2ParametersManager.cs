@@ -3,7 +3,6 @@
 // displayed values; numbers through the parameter's Scale attribute, e.g. 0.1 shows raw 150 as 15.0).
 using System;
 using System.Globalization;
-using System.Linq;
 using ParametersManager.Architecture;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Attributes.Enum;
@@ -71,12 +70,10 @@ namespace Ps2ParametersManager
             return (value * scale.Value).ToString("F" + digits, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>The raw value of a displayed one; null when it is not a number of a scaled parameter.</summary>
+        /// <summary>The raw value of a displayed one (an enum value stays as displayed); null when it is not a number of a scaled parameter.</summary>
         public string TransformDisplayedValueToRealValue(IAttribute attribute, string displayedValue)
         {
-            var enumAttribute = attribute as Int16EnumAttribute;
-            if (enumAttribute != null) return enumAttribute.Codes.Where(c => c.Item3 == displayedValue).Select(c => c.Item1).FirstOrDefault() ?? displayedValue;
-            decimal? scale = Scale(attribute);
+            decimal? scale = attribute is IEnumerableAttribute ? null : Scale(attribute);
             decimal value;
             if (scale == null) return displayedValue;
             return decimal.TryParse(displayedValue, NumberStyles.Number, CultureInfo.InvariantCulture, out value)

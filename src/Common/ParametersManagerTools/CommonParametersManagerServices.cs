@@ -316,7 +316,7 @@ namespace ATV71SystemCommonServices.ParametersManagerTools
                     Int16EnumAttribute relatedAttributeAsParameterEnum = relatedAttribute as Int16EnumAttribute;
                     if (relatedAttributeAsParameterEnum != null)
                     {
-                        string noStringValue = "NO";
+                        string noStringValue = relatedAttributeAsParameterEnum.GetDisplayedValueFromCode("NO");
                         if (!(
                              // out the test if two value contains no (no conflict possible, no error)
                              string.Equals(parameterCHAxNewValue, noStringValue) ||
