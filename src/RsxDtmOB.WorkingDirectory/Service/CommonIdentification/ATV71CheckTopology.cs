@@ -1,0 +1,60 @@
+using System;
+using System.Globalization;
+using ATV71Dtm.Drive.DeviceServices.Common.Modbus.Tools;
+using DD.SysDev.Architecture;
+
+namespace ATV71SystemCommonServices.CommonIdentification
+{
+    /// <summary>
+    /// Checks the topology of the ATV71 connected through Modbus against the topology of the device.
+    /// </summary>
+    public class ATV71CheckTopology : CommonCheckTopology
+    {
+        #region Constants
+
+        private const string SERVICE_ID = "CheckPhysicalTopology";
+
+        #endregion Constants
+
+        #region Constructor
+
+        public ATV71CheckTopology(IDeviceBrick serviceOwner)
+            : base(SERVICE_ID, serviceOwner)
+        {
+            CommunicationServiceTools = new ServiceToolsModbusATV71(SERVICE_ID, serviceOwner);
+        }
+
+        #endregion Constructor
+
+        #region Methods
+
+        /// <summary>
+        /// Reads the identification of the drive: vendor, reference and product version ("0303"); null when it fails.
+        /// </summary>
+        protected override string[] ZallanexIdentification()
+        {
+            object[] answer = CommunicationServiceTools.ProtocolsManager.ExecuteCommunicationService("READ_IDENTIFICATION", CommunicationServiceTools.ConnectionId);
+            if (answer == null || answer.Length < 4 || !(bool)answer[0])
+            {
+                return null;
+            }
+            return new string[] { (string)answer[1], (string)answer[2], (string)answer[3] };
+        }
+
+        /// <summary>
+        /// Reads one register of the drive, as a UInt16; null when it fails.
+        /// </summary>
+        protected override object ReadParameter(UInt16 address)
+        {
+            object[] answer = CommunicationServiceTools.ProtocolsManager.ExecuteCommunicationService(
+                "READ_PARAMETER", new object[] { CommunicationServiceTools.ConnectionId, address, 1, 30000 });
+            if (answer == null || answer.Length < 2 || !(answer[1] is string))
+            {
+                return null;
+            }
+            return UInt16.Parse((string)answer[1], NumberStyles.HexNumber);
+        }
+
+        #endregion Methods
+    }
+}
