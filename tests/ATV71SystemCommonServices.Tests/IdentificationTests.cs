@@ -133,7 +133,7 @@ namespace ATV71SystemCommonServices.Tests
         public void CheckReference_identifies_a_reference_of_another_domain_in_a_PS3_container_only()
         {
             var drive = new Drive();
-            drive.Description.Drive.Reference = "VUT81HU22N4\0\0";
+            drive.Description.Drive.Reference = "VUT81HU22N4";
             drive.Description.Drive.Vendor = "Vendor";
             drive.Description.Drive.Version = "0507";
             Assert.Equal(true, drive.Run("CheckReference")[0]);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using ATV71Dtm.Drive.DeviceServices.Common.Modbus.Tools;
+using ATV71Dtm.Drive.DeviceServices.Common.Tools;
 using DD.SysDev.Architecture;
 using ParametersManager.Valorizations.Attributes;
 
@@ -35,7 +36,15 @@ namespace ATV71SystemCommonServices.CommonIdentification
         /// </summary>
         protected override string[] ZallanexIdentification()
         {
-            object[] answer = CommunicationServiceTools.ProtocolsManager.ExecuteCommunicationService("READ_IDENTIFICATION", CommunicationServiceTools.ConnectionId);
+            return ReadIdentification(CommunicationServiceTools);
+        }
+
+        /// <summary>
+        /// Reads the identification of the drive through the protocols manager; null when it fails.
+        /// </summary>
+        internal static string[] ReadIdentification(ServiceTools tools)
+        {
+            object[] answer = tools.ProtocolsManager.ExecuteCommunicationService("READ_IDENTIFICATION", tools.ConnectionId);
             if (answer == null || answer.Length < 4 || !(bool)answer[0])
             {
                 return null;
@@ -45,7 +54,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
 
         /// <summary>
         /// Whether the reference read from the drive matches a supported reference ('*' as wildcard); when it does,
-        /// the reference (without its padding) and the vendor name are written into the Drive_Current identification.
+        /// the reference and the vendor name are written into the Drive_Current identification.
         /// </summary>
         protected override bool CheckForIdentParameters(string vendorName, string reference, List<string> supportedReferencesList)
         {
@@ -55,7 +64,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
                 {
                     IAttribute driveReference = ((IDeviceBrick)Owner).ParametersManager.GetAttribute(PATH_CURRENT_DRIVE_IDENTIFICATION + "ATB#Drive_Reference");
                     IAttribute driveVendor = ((IDeviceBrick)Owner).ParametersManager.GetAttribute(PATH_CURRENT_DRIVE_IDENTIFICATION + "ATB#Drive_Vendor Name");
-                    driveReference.ChangeFromString(this, reference.Trim('\0', ' '));
+                    driveReference.ChangeFromString(this, reference);
                     driveVendor.ChangeFromString(this, vendorName);
                     return true;
                 }

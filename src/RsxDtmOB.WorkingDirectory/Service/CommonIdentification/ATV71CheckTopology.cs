@@ -33,12 +33,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
         /// </summary>
         protected override string[] ZallanexIdentification()
         {
-            object[] answer = CommunicationServiceTools.ProtocolsManager.ExecuteCommunicationService("READ_IDENTIFICATION", CommunicationServiceTools.ConnectionId);
-            if (answer == null || answer.Length < 4 || !(bool)answer[0])
-            {
-                return null;
-            }
-            return new string[] { (string)answer[1], (string)answer[2], (string)answer[3] };
+            return ATV71CheckReference.ReadIdentification(CommunicationServiceTools);
         }
 
         /// <summary>
@@ -46,13 +41,8 @@ namespace ATV71SystemCommonServices.CommonIdentification
         /// </summary>
         protected override object ReadParameter(UInt16 address)
         {
-            object[] answer = CommunicationServiceTools.ProtocolsManager.ExecuteCommunicationService(
-                "READ_PARAMETER", new object[] { CommunicationServiceTools.ConnectionId, address, 1, 30000 });
-            if (answer == null || answer.Length < 2 || !(answer[1] is string))
-            {
-                return null;
-            }
-            return UInt16.Parse((string)answer[1], NumberStyles.HexNumber);
+            string value = ATV71UpdateFromPhysical.ReadRegister(CommunicationServiceTools, address);
+            return value == null ? null : (object)UInt16.Parse(value, NumberStyles.HexNumber);
         }
 
         #endregion Methods

@@ -1,5 +1,6 @@
 using System;
 using ATV71Dtm.Drive.DeviceServices.Common.Modbus.Tools;
+using ATV71Dtm.Drive.DeviceServices.Common.Tools;
 using DD.SysDev.Architecture;
 
 namespace ATV71SystemCommonServices.CommonIdentification
@@ -32,12 +33,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
         /// </summary>
         protected override string[] ZallanexIdentification()
         {
-            object[] answer = CommunicationServiceTools.ProtocolsManager.ExecuteCommunicationService("READ_IDENTIFICATION", CommunicationServiceTools.ConnectionId);
-            if (answer == null || answer.Length < 4 || !(bool)answer[0])
-            {
-                return null;
-            }
-            return new string[] { (string)answer[1], (string)answer[2], (string)answer[3] };
+            return ATV71CheckReference.ReadIdentification(CommunicationServiceTools);
         }
 
         /// <summary>
@@ -45,8 +41,16 @@ namespace ATV71SystemCommonServices.CommonIdentification
         /// </summary>
         protected override string ReadParameter(UInt16 address)
         {
-            object[] answer = CommunicationServiceTools.ProtocolsManager.ExecuteCommunicationService(
-                "READ_PARAMETER", new object[] { CommunicationServiceTools.ConnectionId, address, 1, 30000 });
+            return ReadRegister(CommunicationServiceTools, address);
+        }
+
+        /// <summary>
+        /// Reads one register as CommonCheckOperationAllowed does (READ_PARAMETER): its hexadecimal value; null when it fails.
+        /// </summary>
+        internal static string ReadRegister(ServiceTools tools, UInt16 address)
+        {
+            object[] answer = tools.ProtocolsManager.ExecuteCommunicationService(
+                "READ_PARAMETER", new object[] { tools.ConnectionId, address, 1, 30000 });
             if (answer == null || answer.Length < 2)
             {
                 return null;
