@@ -22,7 +22,8 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
     /// <summary>Connection, lock, register and UMAS file access to the drive of a device.</summary>
     public abstract class ServiceTools
     {
-        static bool globalCommunicationLoss;
+        /// <summary>The kernels (domains) whose last connection failed.</summary>
+        static readonly HashSet<IKernel> communicationLoss = new HashSet<IKernel>();
         readonly IDeviceBrick device;
 
         protected ServiceTools(string serviceId, IDeviceBrick device)
@@ -37,9 +38,9 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
         public bool IsConnected { get { return ConnectionId != null; } }
         public object UntypedLockId { get; private set; }
         public bool DeviceIsLocked { get { return UntypedLockId != null; } }
-        public bool HasGlobalCommunicationLoss { get { return globalCommunicationLoss; } }
+        public bool HasGlobalCommunicationLoss { get { lock (communicationLoss) return communicationLoss.Contains(device.Kernel); } }
 
-        public static void _ResetGlobalCommunicationLoss(IKernel kernel) { globalCommunicationLoss = false; }
+        public static void _ResetGlobalCommunicationLoss(IKernel kernel) { lock (communicationLoss) communicationLoss.Remove(kernel); }
 
         /// <summary>Swaps the bytes of a hexadecimal string ("4700" gives "0047").</summary>
         public static string _SwitchEndian(string hexa)
@@ -52,7 +53,11 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
             if (!IsConnected)
             {
                 ConnectionId = (string)ProtocolsManager.Connect(false, ProtocolsManager.GetUserConnectionInfoAsObjects())[0];
-                globalCommunicationLoss = !IsConnected;
+                lock (communicationLoss)
+                {
+                    if (IsConnected) communicationLoss.Remove(device.Kernel);
+                    else communicationLoss.Add(device.Kernel);
+                }
             }
             return IsConnected;
         }
