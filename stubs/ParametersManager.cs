@@ -111,13 +111,13 @@ namespace ParametersManager.Valorizations
         {
             if (Kind == "Group")
             {
-                var configuration = ((ModelNode)Brick.GetModels().First(m => ((ModelNode)m).Children.Contains(Root))).FindConfiguration(GroupConfiguration);
+                ModelNode model = this;
+                while (model.Kind != "Model") model = model.ParentNode;
+                var configuration = model.FindConfiguration(GroupConfiguration);
                 return GroupParameters.Select(p => configuration.GetParameter(p)).Where(p => p != null).ToList();
             }
             return Children.Where(c => c.Kind == "Parameter").Cast<IParameter>().ToList();
         }
-
-        ModelNode Root { get { ModelNode node = this; while (node.ParentNode.Kind != "Model") node = node.ParentNode; return node; } }
 
         public IGroup GetGroup(string dottedPath)
         {
