@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using ArchitectureLayer.Services;
@@ -77,7 +76,7 @@ namespace ATV71SystemCommonServices.Tests
             drive.Description.FunctionsManager.OnDialog = dialog =>
             {
                 dialogs.Add(dialog);
-                ((Button)dialog.GetType().GetField(button, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
+                Drive.Click(dialog, button);
             };
             return dialogs;
         }

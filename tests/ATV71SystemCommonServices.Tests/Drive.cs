@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using ParametersManager.Valorizations;
 using DD.SysDev.Architecture;
 using ParametersManager.Valorizations.Attributes;
@@ -26,6 +27,16 @@ namespace ATV71SystemCommonServices.Tests
         public string Get(string path) { return Attribute(path).AsString(); }
 
         public void Set(string path, object value) { Attribute(path).ChangeFrom(null, value); }
+
+        /// <summary>Clicks the named controls (private fields) of a dialog box.</summary>
+        public static void Click(object dialog, params string[] controls)
+        {
+            foreach (string name in controls)
+            {
+                object control = dialog.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+                control.GetType().GetMethod("PerformClick").Invoke(control, null);
+            }
+        }
 
         public bool Recorded(string text) { return Description.Kernel.Journal.Any(line => line.Contains(text)); }
     }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using ATV71SystemCommonServices.src.Compare;
 using DD.SysDev.System;
 using ParametersManager.Valorizations;
@@ -26,15 +25,6 @@ namespace ATV71SystemCommonServices.Tests
             Port(drive).SetActiveConfiguration(configuration);
             if (content != null) Port(drive).GetModel("DeviceParameters").SetFileContent(name, "V1", content);
             return Port(drive).GetModel("DeviceParameters").GetFileContent(name, "V1");
-        }
-
-        static void Click(object dialog, params string[] controls)
-        {
-            foreach (string name in controls)
-            {
-                object control = dialog.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
-                control.GetType().GetMethod("PerformClick").Invoke(control, null);
-            }
         }
 
         [Fact]
@@ -166,7 +156,7 @@ namespace ATV71SystemCommonServices.Tests
         {
             ChooseConfiguration.Config = "Conf0";
             var drive = new Drive();
-            drive.Description.FunctionsManager.OnDialog = dialog => Click(dialog, "radioButtonConf1", "btnOk");
+            drive.Description.FunctionsManager.OnDialog = dialog => Drive.Click(dialog, "radioButtonConf1", "btnOk");
             drive.Set(Conf0 + "CNF1|ATB#Value", "LI3");
             drive.Run("CompareCurrentInstanceData", drive.Run("GetCurrentInstanceData")[0], "PROJECT_COMPARE", "Saved");
             Assert.False(drive.Recorded("dialog ChooseConfiguration"));
@@ -223,10 +213,10 @@ namespace ATV71SystemCommonServices.Tests
             {
                 foreach (string button in new[] { "radioButtonConf2", "radioButtonConf1", "radioButtonConf0" })
                 {
-                    Click(dialog, button);
+                    Drive.Click(dialog, button);
                     chosen.Add(ChooseConfiguration.Config);
                 }
-                Click(dialog, "btnOk");
+                Drive.Click(dialog, "btnOk");
             };
             Assert.Equal(ChooseConfiguration.ModalResult.mrOk, ChooseConfiguration.ShowModal(drive.Description.Kernel));
             Assert.Equal(new[] { "Conf2", "Conf1", "Conf0" }, chosen);
