@@ -6,7 +6,9 @@ using System.IO;
 using System.Linq;
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Services;
+using ATV71SystemCommonServices.Common;
 using ATV71SystemCommonServices.ParametersManagerTools;
+using ParametersManager.Services;
 using DD.SysDev.Architecture;
 using DD.SysDev.System;
 using ParametersManager.Valorizations;
@@ -40,6 +42,9 @@ namespace ATV71Host
             }
             DeviceDescription description = Create(args[0]);
             description.FunctionsManager.ShowWindows = args.Contains("--windows");
+            // The project that holds the system device: the framework starts and ends asynchronous services through it.
+            var project = new DeviceBrick("Project", "Project", description.Kernel, null);
+            project.SubDevices[description.SystemDevice.Id] = description.SystemDevice;
             object previous = null;
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -49,7 +54,7 @@ namespace ATV71Host
                 int recorded = description.Kernel.Journal.Count;
                 try
                 {
-                    previous = Run(description, line.Trim(), previous);
+                    previous = Run(description, project, line.Trim(), previous);
                 }
                 catch (Exception e)
                 {
@@ -60,17 +65,25 @@ namespace ATV71Host
             return 0;
         }
 
-        static object Run(DeviceDescription description, string line, object previous)
+        static object Run(DeviceDescription description, DeviceBrick project, string line, object previous)
         {
             string[] words = line.Split(' ');
             SystemDeviceBrick device = description.SystemDevice;
             switch (words[0])
             {
                 case "start":
-                    Console.WriteLine(device.ExecuteAsynchronousDeviceService(words[1], null, new object[0]) ? "started" : "not started");
+                    Console.WriteLine(ServiceTools._LaunchSubDevicesAsynchronousService(words[1], project, null) ? "started" : "not started");
                     return previous;
                 case "stop":
-                    Console.WriteLine(device.StopAsynchronousDeviceService(words[1]) ? "stopped" : "not stopped");
+                    Console.WriteLine(ServiceTools._EndSubDevicesAsynchronousService(words[1], project) ? "stopped" : "not stopped");
+                    return previous;
+                case "dialog":
+                    return Print(description.FunctionsManager.DisplayComplexDialogBox(words[1], words.Skip(2).ToArray()));
+                case "ParametersManagerServices":
+                    IAttribute related = ElementPath.GetAttribute(words[2], description.Kernel);
+                    if (related == null) Console.WriteLine("no such attribute");
+                    else return Print(description.Kernel.ServicesManager.ExecuteInternalService(words[0], new object[] {
+                        Enum.Parse(typeof(PMServicesType), words[1]), related, words.Length > 3 ? string.Join(" ", words.Skip(3)) : null }));
                     return previous;
                 case "get":
                 case "set":
@@ -86,11 +99,18 @@ namespace ATV71Host
             device.InitSynchronousDeviceService(words[0]);
             object[] results = device.ExecuteSynchronousDeviceService(words[0], arguments);
             device.EndSynchronousDeviceService(words[0]);
-            for (int i = 0; results != null && i < results.Length; i++) Console.WriteLine("result " + (i + 1) + ": " + Describe(results[i]));
+            object first = Print(results);
             for (int i = 0; i < arguments.Length; i++)
             {
                 if (!Equals(arguments[i], given[i])) Console.WriteLine("argument " + (i + 1) + ": " + Describe(arguments[i]));
             }
+            return first;
+        }
+
+        /// <summary>Prints the results and answers the first.</summary>
+        static object Print(object[] results)
+        {
+            for (int i = 0; results != null && i < results.Length; i++) Console.WriteLine("result " + (i + 1) + ": " + Describe(results[i]));
             return results != null && results.Length > 0 ? results[0] : null;
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the DTM framework's functions manager (DD.FM) and GUI manager: message boxes and functional properties
 // are recorded in the kernel's journal; a complex dialog box is found by its class name, built, laid out and given its
 // user data, shown modally only when the host asks for windows, and answers what was clicked (1 for OK). Without
-// windows, a test may click it through OnDialog; dialogs of other DTMs answer what the description says.
+// windows, a test may click it through OnDialog; else no dialog box is built and the description's answer is given.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -74,7 +74,7 @@ namespace DD.FM.Architecture
                 .FirstOrDefault(t => t.Name == dialogBoxId && typeof(PSDialogBoxGeneric).IsAssignableFrom(t));
             object[] answer;
             Answers.TryGetValue(dialogBoxId, out answer);
-            if (type == null) return answer;
+            if (type == null || !ShowWindows && OnDialog == null) return answer;
             var dialog = (PSDialogBoxGeneric)Activator.CreateInstance(type);
             dialog.BuildLayout(dialogBoxId);
             dialog.SetUserData(userData);

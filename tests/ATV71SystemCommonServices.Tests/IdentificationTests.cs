@@ -115,9 +115,13 @@ namespace ATV71SystemCommonServices.Tests
         // CheckReference
 
         [Fact]
-        public void CheckReference_answers_true_for_a_supported_reference_and_firmware()
+        public void CheckReference_answers_true_for_a_supported_reference_and_firmware_and_writes_a_padded_one_trimmed()
         {
-            Assert.Equal(true, new Drive().Run("CheckReference")[0]);
+            var drive = new Drive();
+            Assert.Equal(true, drive.Run("CheckReference")[0]);
+            drive.Description.Drive.Reference = "ATV71HD15N4  \0";
+            Assert.Equal(true, drive.Run("CheckReference")[0]);
+            Assert.Equal("ATV71HD15N4", drive.Get(Current + "Reference"));
         }
 
         [Fact]

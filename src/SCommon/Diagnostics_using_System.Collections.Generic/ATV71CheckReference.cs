@@ -54,7 +54,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
 
         /// <summary>
         /// Whether the reference read from the drive matches a supported reference ('*' as wildcard); when it does,
-        /// the reference and the vendor name are written into the Drive_Current identification.
+        /// the reference, without its trailing spaces and NULs, and the vendor name are written into the Drive_Current identification.
         /// </summary>
         protected override bool CheckForIdentParameters(string vendorName, string reference, List<string> supportedReferencesList)
         {
@@ -64,7 +64,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
                 {
                     IAttribute driveReference = ((IDeviceBrick)Owner).ParametersManager.GetAttribute(PATH_CURRENT_DRIVE_IDENTIFICATION + "ATB#Drive_Reference");
                     IAttribute driveVendor = ((IDeviceBrick)Owner).ParametersManager.GetAttribute(PATH_CURRENT_DRIVE_IDENTIFICATION + "ATB#Drive_Vendor Name");
-                    driveReference.ChangeFromString(this, reference);
+                    driveReference.ChangeFromString(this, reference.TrimEnd(' ', '\0'));
                     driveVendor.ChangeFromString(this, vendorName);
                     return true;
                 }
