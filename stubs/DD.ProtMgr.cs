@@ -40,7 +40,7 @@ namespace DD.ProtMgr.Architecture
     /// READ_PARAMETER (connection, address, length) -> the registers as hexadecimal;
     /// WRITE_PARAMETER (connection, lock, address, length, values) and WRITE_FUNCTION (connection, lock, function, index, length, values);
     /// LOCK_DEVICE (connection, state) -> the lock id; UNLOCK_DEVICE (connection, lock);
-    /// UMAS_UPLOAD (connection, lock, "id1.id2.id3.id4") -> the content; READ_IDENTIFICATION (connection) -> vendor, reference, version.
+    /// UMAS_UPLOAD (connection, lock, "id1.id2.id3.id4") -> the content; READ_IDENTIFICATION (connection) -> vendor, reference, version (fails without a reference).
     /// </summary>
     public class ProtocolsManager : IProtocolsManagerPort
     {
@@ -112,7 +112,7 @@ namespace DD.ProtMgr.Architecture
                     bool uploaded = locked && drive.UmasFiles.TryGetValue((string)arguments[2], out content);
                     return new object[] { uploaded, content };
                 case "READ_IDENTIFICATION":
-                    return new object[] { true, drive.Vendor, drive.Reference, drive.Version };
+                    return drive.Reference == null ? new object[] { false } : new object[] { true, drive.Vendor, drive.Reference, drive.Version };
                 default:
                     return new object[] { false };
             }

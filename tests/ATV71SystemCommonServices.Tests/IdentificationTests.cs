@@ -125,6 +125,17 @@ namespace ATV71SystemCommonServices.Tests
         }
 
         [Fact]
+        public void CheckReference_answers_false_when_the_drive_cannot_be_connected_or_identified()
+        {
+            var drive = new Drive();
+            drive.Description.Drive.Online = false;
+            Assert.Equal(false, drive.Run("CheckReference")[0]);
+            drive = new Drive();
+            drive.Description.Drive.Reference = null;
+            Assert.Equal(false, drive.Run("CheckReference")[0]);
+        }
+
+        [Fact]
         public void CheckReference_notifies_a_firmware_outside_the_supported_list()
         {
             var drive = new Drive();

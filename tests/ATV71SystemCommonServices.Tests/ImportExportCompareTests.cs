@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using ATV71SystemCommonServices.src.Compare;
+using DD.SysDev.Architecture;
 using DD.SysDev.System;
 using ParametersManager.Valorizations;
+using ParametersManager.Valorizations.Attributes;
 using Ps2ParametersManager;
 using Xunit;
 using Conf = Ps2ParametersManager.Ps2ParametersManagerBrick.eConfId;
@@ -136,6 +138,15 @@ namespace ATV71SystemCommonServices.Tests
         }
 
         [Fact]
+        public void PS2ImportConfigureDevices_reports_a_malformed_file_and_enables_consistency_again()
+        {
+            var drive = new Drive();
+            string file = "<Device><ConfigSet><UMAS_file ID1='19' ID2='8' ID3='0' ID4='5' file_content='0#400#'/></ConfigSet></Device>";
+            Assert.Equal(false, drive.Run("PS2ImportConfigureDevices", file)[0]);
+            Assert.True(Port(drive).ConsistencyEnabled);
+        }
+
+        [Fact]
         public void CompareCurrentInstanceData_marks_and_shows_what_differs_from_the_saved_instance_data()
         {
             var drive = new Drive();
@@ -166,6 +177,30 @@ namespace ATV71SystemCommonServices.Tests
             Assert.True(drive.Recorded("dialog ChooseConfiguration"));
             Assert.Equal("5.0 s", drive.Get(Conf0 + "ACC|ATB#CompareValue"));
             Assert.Equal("True", drive.Get(Conf0 + "ACC|ATB#IsDifferentFromValue"));
+            drive.Set(Conf0 + "CNF2|ATB#Value", "NO");
+            drive.Run("CompareCurrentInstanceData", drive.Run("GetCurrentInstanceData")[0], "PROJECT_COMPARE", "Saved");
+            Assert.Equal("3.0 s", drive.Get(Conf0 + "ACC|ATB#CompareValue"));
+        }
+
+        [Fact]
+        public void GetCurrentInstanceData_holds_every_sub_device_and_the_compare_skips_an_option_board_mnemonic_absent_from_it()
+        {
+            var drive = new Drive();
+            SystemDeviceBrick system = drive.Description.SystemDevice;
+            var board = (DeviceBrick)system.SubDevices["Drive"].SubDevices["RsxOB1"];
+            var model = (ModelNode)board.ParametersManager.GetModel("DeviceParameters");
+            var ipm = (ModelNode)model.GetConfiguration("Ethernet").GetParameter("IPM");
+            ipm.Attributes.Add(new ModelAttribute("Mnemo", ipm, board.ParametersManagerBrick, "String"));
+            ipm.Attributes.Add(new ModelAttribute("CompareValue", ipm, board.ParametersManagerBrick, "String"));
+            ipm.GetAttribute("Mnemo").ChangeFrom(null, "IPM");
+            var sources = new ModelNode("Group", "ParametersListDataSources", model, board.ParametersManagerBrick);
+            new ModelNode("Group", "Ethernet", sources, board.ParametersManagerBrick) { GroupConfiguration = "Ethernet", GroupParameters = new[] { "IPM" } };
+            Assert.Equal(true, drive.Run("CompareCurrentInstanceData", drive.Run("GetCurrentInstanceData")[0], "PROJECT_COMPARE", "Saved")[0]);
+
+            system.SubDevices["Second"] = new DeviceBrick("ATV71#DEV#Second", "Second", system.Kernel, system) { ParametersManagerBrick = Port(drive) };
+            string saved = (string)drive.Run("GetCurrentInstanceData")[0];
+            Assert.Contains("<DTM id=\"ATV71\"><device id=\"Drive\">", saved);
+            Assert.Contains("</device><device id=\"Second\">", saved);
         }
 
         [Fact]

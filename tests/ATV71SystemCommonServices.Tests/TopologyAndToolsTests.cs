@@ -179,6 +179,7 @@ namespace ATV71SystemCommonServices.Tests
         {
             var drive = new Drive();
             SystemDeviceBrick device = drive.Description.SystemDevice;
+            device.SubDevices["Other"] = new DeviceBrick("ATV71#DEV#Other", "Other", device.Kernel, device); // without the service
             drive.Description.Drive.Registers[6001] = 7;
             Assert.True(device.ExecuteAsynchronousDeviceService("Monitoring", null, new object[0]));
             try
@@ -204,7 +205,8 @@ namespace ATV71SystemCommonServices.Tests
         public void GetControlParameters_answers_the_CET_XML_with_the_DtmTag_cut_to_16_characters()
         {
             var xml = XElement.Parse((string)new Drive().Run("GetControlParameters")[0]);
-            Assert.Equal("ATV71_Conveyor_L", xml.Descendants("Parameter").Single(p => (string)p.Attribute("id") == "DeviceName").Attribute("value").Value);
+            Assert.Equal(new[] { "ATV71_Conveyor_L", "", "" }, new[] { "DeviceName", "AddressMode", "EtherNetMode" }
+                .Select(id => xml.Descendants("Parameter").Single(p => (string)p.Attribute("id") == id).Attribute("value").Value));
         }
 
         [Fact]

@@ -26,10 +26,13 @@ namespace DefaultServiceCANopen
             object[] result = null;
             deviceOwner = (SystemDeviceBrick)owner;
             string configFileAbsolutPath = kernel.GetFullAbsoluteDataPath(deviceOwner, @"./EDSProviderConfiguration.xml");
-            System.Xml.XmlReader xmlReader = Tools.Xml.Reading.CreateXmlReaderFromFile(kernel.FilesManager, configFileAbsolutPath, true, true);
-            xmlReader.ReadToFollowing("EDSProviderServiceConfig");
-            string edsFile = xmlReader.GetAttribute("EDSFilePath");
-            xmlReader.Close();
+            string edsFile;
+            using (System.Xml.XmlReader xmlReader = Tools.Xml.Reading.CreateXmlReaderFromFile(kernel.FilesManager, configFileAbsolutPath, true, true))
+            {
+                xmlReader.ReadToFollowing("EDSProviderServiceConfig");
+                edsFile = xmlReader.GetAttribute("EDSFilePath");
+                xmlReader.Close();
+            }
 
             string edsFileAbsolutPath = kernel.GetFullAbsoluteDataPath(deviceOwner, edsFile);
             

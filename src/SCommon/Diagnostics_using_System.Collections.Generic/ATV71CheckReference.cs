@@ -60,7 +60,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
         {
             foreach (string supported in supportedReferencesList)
             {
-                if (new Regex(supported.Replace("*", ".*")).Match(reference).Success)
+                if (new Regex("^" + supported.Replace("*", ".*") + "$").Match(reference).Success)
                 {
                     IAttribute driveReference = ((IDeviceBrick)Owner).ParametersManager.GetAttribute(PATH_CURRENT_DRIVE_IDENTIFICATION + "ATB#Drive_Reference");
                     IAttribute driveVendor = ((IDeviceBrick)Owner).ParametersManager.GetAttribute(PATH_CURRENT_DRIVE_IDENTIFICATION + "ATB#Drive_Vendor Name");

@@ -138,6 +138,10 @@ namespace ATV71SystemCommonServices.CommonIdentification
                                 ok = false;
                             }
                         }
+                        else
+                        {
+                            ok = false;
+                        }
                     }
                     catch(System.Exception)
                     {
@@ -147,6 +151,10 @@ namespace ATV71SystemCommonServices.CommonIdentification
                     {
                         this.CommunicationServiceTools.Disconnect();
                     }
+                }
+                else
+                {
+                    ok = false;
                 }
             }
             return new object[] { ok };
@@ -245,7 +253,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
             foreach (string sup in supportedReferences)
             {
                 // Replace master value "*" by MatchEverything regular expression  -> ".*"
-                string format = sup.Replace("*", ".*");
+                string format = "^" + sup.Replace("*", ".*") + "$";
                 System.Text.RegularExpressions.Match match = new System.Text.RegularExpressions.Regex(format).Match(productReference);
                 if (match.Success)
                 {

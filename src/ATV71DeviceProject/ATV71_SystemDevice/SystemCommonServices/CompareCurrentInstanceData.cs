@@ -185,6 +185,7 @@ namespace ATV71SystemCommonServices.src.Compare
                 #region Current group contains NO subgroups
                 else 
                 {
+                    subDeviceParameters.AddRange(parentGroup.GetParameters());
                     return subDeviceParameters;
                 }
                 #endregion Current group contains NO subgroups
@@ -232,6 +233,10 @@ namespace ATV71SystemCommonServices.src.Compare
                                 if (!String.IsNullOrEmpty(mnemo))
                                 {
                                     XmlNode paramNode = activeConfigurationNode.SelectSingleNode("parameter[@id='" + mnemo + "']");
+                                    if (null == paramNode)
+                                    {
+                                        continue;
+                                    }
                                     string rawValue = paramNode.Attributes["value"].Value;
 
                                     IAttribute differentFromValueAttribute = parameter.GetAttribute(ISDIFFERENT_FROM_VALUE_ATT_NAME);
@@ -288,6 +293,7 @@ namespace ATV71SystemCommonServices.src.Compare
 
             if (PROJECT_COMPARE.Equals(compareMode))
             {
+                chosenConfiguration = CONFIGURATION0;
                 XmlNode cnf1ParameterValue = xmlDevice.SelectSingleNode("/device/configuration[@id='" + CONFIGURATION0 + "']/parameter[@id='" + CNF1parameter + "']");
                 XmlNode cnf2ParameterValue = xmlDevice.SelectSingleNode("/device/configuration[@id='" + CONFIGURATION0 + "']/parameter[@id='" + CNF2parameter + "']");
 
@@ -362,6 +368,10 @@ namespace ATV71SystemCommonServices.src.Compare
                                             {
                                                 deviceIsDifferent = true;
                                                 differentFromValueAttribute.ChangeFrom(this, true);
+                                            }
+                                            else
+                                            {
+                                                differentFromValueAttribute.ChangeFrom(this, false);
                                             }
                                         }
                                         else

@@ -217,7 +217,7 @@ namespace ATV71SystemCommonServices.Loader
                 {
                     if (reader.IsStartElement() && reader.LocalName == "Device")
                     {
-                        deviceVersion = reader.GetAttribute("ConfSoftRelease");
+                        deviceVersion = reader.GetAttribute("ConfSoftRelease") ?? string.Empty;
 
                         success = UpdateDeviceInformationInProject(reader);
                         if (success == false)
@@ -258,6 +258,7 @@ namespace ATV71SystemCommonServices.Loader
             catch (Exception e)
             {
                 success = false;
+                kernel.ServicesManager.NotifyError(ErrorLevel.Unblocking, e.Message);
             }
 
             if (success)
@@ -505,6 +506,11 @@ namespace ATV71SystemCommonServices.Loader
                                 returnValue = false;
                                 return returnValue;
                             }
+                        }
+                        else
+                        {
+                            kernel.ServicesManager.NotifyError(ErrorLevel.Unblocking, string.Format(Properties.Resources.OptionBoardVersionNotSupported, optionBoardModule.Name));
+                            return false;
                         }
                         if (lOBReference != null && !string.IsNullOrEmpty(optionBoardModule.Reference))
                         {

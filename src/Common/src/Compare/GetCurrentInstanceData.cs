@@ -47,7 +47,7 @@ namespace ATV71SystemCommonServices.src.Compare
                 string instanceData = string.Empty;
                 foreach (IDeviceBrick subDevice in systemDevice.SubDevices.Values)
                 {
-                    instanceData = GetInstanceData(subDevice);
+                    instanceData += GetInstanceData(subDevice);
                 }
 
                 XmlDocument xmlDocument = new XmlDocument();
@@ -63,10 +63,11 @@ namespace ATV71SystemCommonServices.src.Compare
                 {
                     //Add instance data
                     XmlDocument doc = new XmlDocument();
-                    doc.LoadXml(instanceData);
-                    XmlNode deviceNode = xmlDocument.ImportNode(doc.DocumentElement, true);
-
-                    pairing.AppendChild(deviceNode);
+                    doc.LoadXml("<DTM>" + instanceData + "</DTM>");
+                    foreach (XmlNode deviceNode in doc.DocumentElement.ChildNodes)
+                    {
+                        pairing.AppendChild(xmlDocument.ImportNode(deviceNode, true));
+                    }
                 }
 
                 result[0] = xmlDocument.InnerXml;

@@ -227,6 +227,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
         private KeyValuePair<TopologyEnum, bool> TestCompatibilityData()
         {
             KeyValuePair<TopologyEnum, bool> result = new KeyValuePair<TopologyEnum, bool>(TopologyEnum.NCV, true);
+            atvImcTypeMatch = true;
             foreach (KeyValuePair<TopologyEnum, sAddressPath> item in topologyTable)
             {
                 if (item.Key == TopologyEnum.O1CT || item.Key == TopologyEnum.O2CT)

@@ -1092,7 +1092,6 @@ namespace ATV71SystemCommonServices.Topology
             new topologyPair("RsxDtm.OB.InterbusS.v1.Standard", "14", STANDARD_MODE),
             new topologyPair("RsxDtm.OB.ModbusPlus.v1.Standard", "12", STANDARD_MODE),
             new topologyPair("RsxDtm.OB.PLC.v1.Standard", "71", STANDARD_MODE),
-            new topologyPair("RsxDtm.OB.EthernetIP.v1.Standard", "20", STANDARD_MODE),
             new topologyPair("RsxDtm.OB.ProfibusDP.v1.Standard", "15", STANDARD_MODE),
             new topologyPair("RsxDtm.OB.UnitelWay.v1.Standard", "11", STANDARD_MODE),
             new topologyPair("RsxDtm.OB.EthernetRSTP.v1.Standard", "36", STANDARD_MODE),

@@ -458,6 +458,11 @@ namespace ATV71SystemCommonServices.CommonCheckOperationAllowed
                 returnedValue = ((currentValue & FAULT_CFF_MASK) == FAULT_CFF_MASK) ||
                                 ((currentValue & FAULT_INF6_MASK) == FAULT_INF6_MASK);
             }
+            else
+            {
+                // DF1 unreadable: the last fault (LFT) decides
+                returnedValue = true;
+            }
 
             return returnedValue;
         }

@@ -64,7 +64,7 @@ namespace ATV71SystemCommonServices.ControlParametersServices
         {
             ArchitectureLayer.Services.IServicesManager servicesMgr = this.kernel.ServicesManager;
             object[] toret;
-            string cetParameter = @"<?xml version='1.0' encoding='UTF-8'?><CetControlParameters xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'  xsi:noNamespaceSchemaLocation='CetControlParameter.xsd'><ParameterGroup  id='EthernetParameters' lockedForChanges='true'> <Parameter id='IPAddress' lockedForChanges='true' value=''/><Parameter id='GatewayAddress' lockedForChanges='true' value=''/><Parameter id='Subnet' lockedForChanges='true' value=''/><Parameter id='DHCPEnabled' lockedForChanges='true' value='true'/><Parameter id='DeviceName' lockedForChanges='true' value='{0}'/><Parameter id='AddressMode' lockedForChanges='true' value='{0}'/><Parameter id='EtherNetMode' lockedForChanges='true' value='{0}'/></ParameterGroup></CetControlParameters>";
+            string cetParameter = @"<?xml version='1.0' encoding='UTF-8'?><CetControlParameters xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'  xsi:noNamespaceSchemaLocation='CetControlParameter.xsd'><ParameterGroup  id='EthernetParameters' lockedForChanges='true'> <Parameter id='IPAddress' lockedForChanges='true' value=''/><Parameter id='GatewayAddress' lockedForChanges='true' value=''/><Parameter id='Subnet' lockedForChanges='true' value=''/><Parameter id='DHCPEnabled' lockedForChanges='true' value='true'/><Parameter id='DeviceName' lockedForChanges='true' value='{0}'/><Parameter id='AddressMode' lockedForChanges='true' value=''/><Parameter id='EtherNetMode' lockedForChanges='true' value=''/></ParameterGroup></CetControlParameters>";
             try
             {
                 string deviceNameParameter = @"MDL#Environment|CFG#ProjectInformation|ATB#DtmTag";
@@ -82,7 +82,11 @@ namespace ATV71SystemCommonServices.ControlParametersServices
                             deviceNameAttributeValue = deviceNameAttributeValue.Remove(maxLength);
                         }
                         
-                        cetParameter = string.Format(cetParameter, deviceNameAttributeValue);
+                        cetParameter = string.Format(cetParameter, System.Security.SecurityElement.Escape(deviceNameAttributeValue));
+                    }
+                    else
+                    {
+                        cetParameter = string.Format(cetParameter, "");
                     }
                 }
                 else

@@ -103,37 +103,42 @@ namespace ATV71SystemCommonServices.Loader
                 // disable consistency
                 parameterManager.DisableConsistency();
 
-                // for each config in the device structure
-                foreach (LoaderConfigWrapper config in deviceStructure.Configuration)
+                try
                 {
-                    // get the config id
-                    int configIdInt = int.Parse(config.ConfigName);
-                    Ps2ParametersManagerBrick.eConfId configId = (Ps2ParametersManagerBrick.eConfId)configIdInt;
-
-                    // set the right active config
-                    parameterManager.SetActiveConfiguration(configId);
-
-                    // for each file
-                    foreach (KeyValuePair<string, string> kp in config.ConfigFiles)
+                    // for each config in the device structure
+                    foreach (LoaderConfigWrapper config in deviceStructure.Configuration)
                     {
-                        // store file content
-                        byte[] fileContent = HexaTool.HexaStringToByteArray(kp.Value);
-                        // store file name
-                        string fileName = kp.Key;
-                        
-                        // define the displayName in the pManager
-                        if (fileName == _UmasDisplayName)
-                        {
-                            fileName = string.Format(_UmasDisplayNameForPM, configId);
-                        }
+                        // get the config id
+                        int configIdInt = int.Parse(config.ConfigName);
+                        Ps2ParametersManagerBrick.eConfId configId = (Ps2ParametersManagerBrick.eConfId)configIdInt;
 
-                        // assign value
-                        configModel.SetFileContent(fileName, "V1", fileContent);
+                        // set the right active config
+                        parameterManager.SetActiveConfiguration(configId);
+
+                        // for each file
+                        foreach (KeyValuePair<string, string> kp in config.ConfigFiles)
+                        {
+                            // store file content
+                            byte[] fileContent = HexaTool.HexaStringToByteArray(kp.Value);
+                            // store file name
+                            string fileName = kp.Key;
+                        
+                            // define the displayName in the pManager
+                            if (fileName == _UmasDisplayName)
+                            {
+                                fileName = string.Format(_UmasDisplayNameForPM, configId);
+                            }
+
+                            // assign value
+                            configModel.SetFileContent(fileName, "V1", fileContent);
+                        }
                     }
                 }
-
-                // enable consistency
-                parameterManager.EnableConsistency();
+                finally
+                {
+                    // enable consistency
+                    parameterManager.EnableConsistency();
+                }
 
                 // update the parameters list
                 parameterManager.UpdateParameters();

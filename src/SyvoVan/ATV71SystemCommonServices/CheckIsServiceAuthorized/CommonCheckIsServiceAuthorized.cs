@@ -716,8 +716,8 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                             if (CommunicationServiceTools.DeviceIsLocked)
                             {
                                 CommunicationServiceTools.UnlockDevice();
-                                CommunicationServiceTools.Disconnect();
                             }
+                            CommunicationServiceTools.Disconnect();
                         }
                     }
                 }
@@ -767,8 +767,8 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                             if (CommunicationServiceTools.DeviceIsLocked)
                             {
                                 CommunicationServiceTools.UnlockDevice();
-                                CommunicationServiceTools.Disconnect();
                             }
+                            CommunicationServiceTools.Disconnect();
                         }
                     }
                 }

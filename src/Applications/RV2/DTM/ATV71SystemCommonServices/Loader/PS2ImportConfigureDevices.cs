@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Windows.Forms;
@@ -98,6 +99,7 @@ namespace ATV71SystemCommonServices.Loader
         {
             
             bool result = true;
+            Ps2ParametersManager.IPs2ParametersManagerPort PM0 = null;
             try
             {
     
@@ -118,7 +120,7 @@ namespace ATV71SystemCommonServices.Loader
          
             IModel model=this.deviceBrick.ParametersManager.GetModel(_ConfigModelId);
             IConfiguration RAM=model.GetConfiguration("RAM");
-            Ps2ParametersManager.IPs2ParametersManagerPort PM0 = (((DD.SysDev.Architecture.DeviceBrick)this.deviceBrick).ParametersManager as Ps2ParametersManager.IPs2ParametersManagerPort);
+            PM0 = (((DD.SysDev.Architecture.DeviceBrick)this.deviceBrick).ParametersManager as Ps2ParametersManager.IPs2ParametersManagerPort);
             PM0.DisableConsistency();
           
             string arg = String.Empty;
@@ -165,9 +167,9 @@ namespace ATV71SystemCommonServices.Loader
                         optionBoard.ConfSoftRelease = xmlReader.GetAttribute("ConfSoftRelease");
                         optionBoard.Reference = xmlReader.GetAttribute("Reference");
                         optionBoard.Name = xmlReader.GetAttribute("Name");
-                        if (!string.IsNullOrEmpty(optionBoard.Reference))
+                        if (!string.IsNullOrEmpty(optionBoard.Reference) && optionBoard.ModuleSubType != null)
                         {
-                            listOfOptionBoardModules.Add(optionBoard.ModuleSubType, optionBoard); 
+                            listOfOptionBoardModules[optionBoard.ModuleSubType] = optionBoard; 
                         }
                     }
                     else if (xmlReader.LocalName.Equals("ConfigSet"))
@@ -340,7 +342,12 @@ namespace ATV71SystemCommonServices.Loader
             } 
             catch (Exception) 
             {
-                result = true;
+                result = false;
+                if (PM0 != null)
+                {
+                    PM0.SetActiveConfiguration(Ps2ParametersManager.Ps2ParametersManagerBrick.eConfId.DefaultConfId);
+                    PM0.EnableConsistency();
+                }
             }
 
             return new Object[] { result };
@@ -445,8 +452,8 @@ namespace ATV71SystemCommonServices.Loader
                             if (offsetExtAttribute != null && !string.IsNullOrEmpty(parameterPersonalization.Offset))
                             {
                                 double offsetInDouble = 0;
-                                double.TryParse(parameterPersonalization.Offset, out offsetInDouble);
-                                Int16 offset = (Int16)(offsetInDouble * 100);
+                                double.TryParse(parameterPersonalization.Offset, NumberStyles.Float, CultureInfo.InvariantCulture, out offsetInDouble);
+                                Int16 offset = Convert.ToInt16(offsetInDouble * 100);
                                 offsetExtAttribute.ChangeFrom(this, offset);
                             }
                             IExtendedAttribute multiplierExtAttribute = configList[cnt].GetAttribute(ecr_CustomGain + cpt);

@@ -42,10 +42,9 @@ namespace ATV71SystemCommonServices.Monitoring
             {
                 foreach (DD.SysDev.Architecture.IDeviceBrick subdevice in systemDevice.SubDevices.Values)
                 {
-                    currentDevice = subdevice;
-
-                    if (currentDevice.SynchronousServiceExists(SUB_SERVICE_ID))
+                    if (subdevice.SynchronousServiceExists(SUB_SERVICE_ID))
                     {
+                        currentDevice = subdevice;
                         res = currentDevice.InitSynchronousDeviceService(SUB_SERVICE_ID);
                     }
                 }
