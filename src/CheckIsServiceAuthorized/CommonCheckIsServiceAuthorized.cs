@@ -141,7 +141,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
             if (null == isCommandInactiveSafetyDoalogShownAtt)
             {
                 isCommandInactiveSafetyDoalogShownAtt =
-                    (IAttribute)((DeviceBrick)systemDevice).ExtraDataParametersManager.GetElement(IS_INACTIVATE_SAFETY_DIALOG_SHOWN);
+                    (IAttribute)systemDevice.ExtraDataParametersManager.GetElement(IS_INACTIVATE_SAFETY_DIALOG_SHOWN);
             }
             isCommandInactiveSafetyDoalogShownAtt.ChangeFrom(this, isDialogShown);
         }
@@ -155,7 +155,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
             if (null == this.InactiveCommandInFirmwareInCompatibleModeAtt)
             {
                 this.InactiveCommandInFirmwareInCompatibleModeAtt =
-                    (IAttribute)((DeviceBrick)systemDevice).ExtraDataParametersManager.GetElement(InactiveCommandInFirmwareInCompatiblePath);
+                    (IAttribute)systemDevice.ExtraDataParametersManager.GetElement(InactiveCommandInFirmwareInCompatiblePath);
             }
             this.InactiveCommandInFirmwareInCompatibleModeAtt.ChangeFrom(this, isDueToFirmwareInconsistency);
         }
@@ -184,7 +184,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
 
         private void WriteParameterOffline(IParameter parameterToWrite, ushort valueToWrite)
         {
-            ((IAttribute)parameterToWrite.GetAttribute(VALUE_ATTRIBUTE)).ChangeFrom(this, valueToWrite);
+            parameterToWrite.GetAttribute(VALUE_ATTRIBUTE).ChangeFrom(this, valueToWrite);
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
 
         private ushort GetParameterDefaultValue(IParameter parameter)
         {
-            object val = ((IAttribute)parameter.GetAttribute(FACTORY_VALUE_ATTRIBUTE)).AsObject();
+            object val = parameter.GetAttribute(FACTORY_VALUE_ATTRIBUTE).AsObject();
             return ushort.Parse(val.ToString());
         }
 
@@ -311,7 +311,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
             }
             if ((isCheckedOk != ServiceResult.Ok) && (safetyMsgs != null))
             {
-                IFunctionsProvider functionManager = ((DeviceBrick)systemDevice).functionManager;
+                IFunctionsProvider functionManager = systemDevice.functionManager;
                 MsgConf messageDialogBoxConf =
                     new MsgConf(MsgIco.Warning, MsgStyle.CriticalMessage, MsgBt.Ok,
                                 ATV71SystemCommonServices.Properties.Resources.AUTHORIZED_OPERATION_HEADER);
@@ -348,7 +348,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                 if (currentInjection.AsBoolean() || IsMotorInFlux() || this.IsADCAssignedToContinious() || this.IsFLUisInContinuousState()
                     || IsCommandActiveInAnotherChannel())
                 {
-                    IFunctionsProvider functionManager = ((DeviceBrick)systemDevice).functionManager;
+                    IFunctionsProvider functionManager = systemDevice.functionManager;
                     MsgConf messageDialogBoxConf =
                         new MsgConf(MsgIco.Warning, MsgStyle.CriticalMessage, MsgBt.Ok,
                                     ATV71SystemCommonServices.Properties.Resources.ADC_PARAM_CONFIG_HEADER);
@@ -360,7 +360,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
             }
             if ((isCheckedOk != ServiceResult.Ok) && (safetyMsgs != null))
             {
-                IFunctionsProvider functionManager = ((DeviceBrick)systemDevice).functionManager;
+                IFunctionsProvider functionManager = systemDevice.functionManager;
                 MsgConf messageDialogBoxConf =
                     new MsgConf(MsgIco.Warning, MsgStyle.CriticalMessage, MsgBt.Ok,
                                 ATV71SystemCommonServices.Properties.Resources.AUTHORIZED_OPERATION_HEADER);
@@ -381,7 +381,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
             }
             if (isCheckedOk != ServiceResult.Ok && this.isControlPanelActive.AsBoolean() && !this.deviceControledByPS3.AsBoolean())
             {
-                IFunctionsProvider functionManager = ((DeviceBrick)systemDevice).functionManager;
+                IFunctionsProvider functionManager = systemDevice.functionManager;
                 MsgConf messageDialogBoxConf =
                     new MsgConf(MsgIco.Warning, MsgStyle.CriticalMessage, MsgBt.Ok,
                                 ATV71SystemCommonServices.Properties.Resources.ADC_PARAM_CONFIG_HEADER);
@@ -395,7 +395,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                     commandDisconnect =
                     ElementPath.GetExistingAttribute(string.Format(_CommandPanelDisconnectAttributeFullPath, kernel.DomainId), kernel);
                 }
-                commandDisconnect.ChangeFrom(this, (bool)true);
+                commandDisconnect.ChangeFrom(this, true);
                 return isCheckedOk;
                 #endregion
             }
@@ -431,7 +431,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                             IList<string> messages = new List<string>();
                             messages.Add(ATV71SystemCommonServices.Properties.Resources.ADC_PARAM_CONFIG_HEADER);
                             messages.Add(ATV71SystemCommonServices.Properties.Resources.ADC_PARAM_CONFIG);
-                            ((DeviceBrick)systemDevice).functionManager.DisplayComplexDialogBox("ConfirmDialogBoxADC", messages);
+                            systemDevice.functionManager.DisplayComplexDialogBox("ConfirmDialogBoxADC", messages);
                             isCheckedOk = ServiceResult.ODT;
                             return isCheckedOk;
                         }
@@ -440,7 +440,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                             object[] res = null;
                             if (!localModeForced.AsBoolean())
                             {
-                                res = ((DeviceBrick)systemDevice).functionManager.DisplayComplexDialogBoxNoBorder("InactiveSafetyWarning");
+                                res = systemDevice.functionManager.DisplayComplexDialogBoxNoBorder("InactiveSafetyWarning");
                             }
                             else
                             {
@@ -469,7 +469,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                                 IList<string> messages = new List<string>();
                                 messages.Add(ATV71SystemCommonServices.Properties.Resources.ADC_PARAM_CONFIG_HEADER);
                                 messages.Add(ATV71SystemCommonServices.Properties.Resources.DCINJECTION_DISABLE);
-                                ((DeviceBrick)systemDevice).functionManager.DisplayComplexDialogBox("ConfirmDialogBoxADC", messages);
+                                systemDevice.functionManager.DisplayComplexDialogBox("ConfirmDialogBoxADC", messages);
                                 WriteParameter(ADC_PARAMETER_NAME, true);
                             }
                             if (this.IsFLUisInContinuousState())
@@ -477,14 +477,14 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                                 IList<string> messages = new List<string>();
                                 messages.Add(ATV71SystemCommonServices.Properties.Resources.ADC_PARAM_CONFIG_HEADER);
                                 messages.Add(ATV71SystemCommonServices.Properties.Resources.FLU_DISABLE);
-                                ((DeviceBrick)systemDevice).functionManager.DisplayComplexDialogBox("ConfirmDialogBoxADC", messages);
+                                systemDevice.functionManager.DisplayComplexDialogBox("ConfirmDialogBoxADC", messages);
                                 WriteParameter(FLU_PARAMETER_NAME, true);
                             }
                         }
                         if (IsTCTSetToLevel() && !isPanelShown)
                         {
                             object[] res = null;
-                            res = ((DeviceBrick)systemDevice).functionManager.DisplayComplexDialogBoxNoBorder("InactiveSafetyWarningForcedLocal");
+                            res = systemDevice.functionManager.DisplayComplexDialogBoxNoBorder("InactiveSafetyWarningForcedLocal");
                             if (null != res && res[0].ToString() == "1")
                             {
                                 isPanelShown = true;
@@ -497,7 +497,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                 }
                 else if (IsTCTSetToLevel() && !isPanelShown)
                 {
-                    ((DeviceBrick)systemDevice).functionManager.DisplayComplexDialogBoxNoBorder("InactiveSafetyWarningForcedLocal");
+                    systemDevice.functionManager.DisplayComplexDialogBoxNoBorder("InactiveSafetyWarningForcedLocal");
                     isPanelShown = true;
                     isCheckedOk = ServiceResult.Ok;
                 }
@@ -528,7 +528,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
 
             if (isCheckedOk != ServiceResult.Ok)
             {
-                IFunctionsProvider functionManager = ((DeviceBrick)systemDevice).functionManager;
+                IFunctionsProvider functionManager = systemDevice.functionManager;
                 MsgConf messageDialogBoxConf =
                     new MsgConf(MsgIco.Warning, MsgStyle.CriticalMessage, MsgBt.Ok,
                                 ATV71SystemCommonServices.Properties.Resources.AUTHORIZED_OPERATION_HEADER);
@@ -565,7 +565,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                 hmisParameter = commandConfig.GetParameter(HMIS_PARAMETER_NAME);
             }
             #endregion
-            return (((IAttribute)hmisParameter.GetAttribute(VALUE_ATTRIBUTE)).AsString().Equals(FLU_PARAMETER_NAME));
+            return (hmisParameter.GetAttribute(VALUE_ATTRIBUTE).AsString().Equals(FLU_PARAMETER_NAME));
         }
 
         private bool IsMotorInNSTOrFST()
@@ -587,8 +587,8 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                 hmisParameter = commandConfig.GetParameter(HMIS_PARAMETER_NAME);
             }
             #endregion
-            return ((((IAttribute)hmisParameter.GetAttribute(VALUE_ATTRIBUTE)).AsString().Equals(FST_PARAMETER_NAME))
-                || (((IAttribute)hmisParameter.GetAttribute(VALUE_ATTRIBUTE)).AsString().Equals(NST_PARAMETER_NAME)));
+            return ((hmisParameter.GetAttribute(VALUE_ATTRIBUTE).AsString().Equals(FST_PARAMETER_NAME))
+                || (hmisParameter.GetAttribute(VALUE_ATTRIBUTE).AsString().Equals(NST_PARAMETER_NAME)));
         }
 
         private bool IsTCTSetToLevel()
@@ -610,8 +610,8 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                 tctParameter = ramConf.GetParameter(TCT_PARAMETER_NAME);
             }
             #endregion
-            return ((((IAttribute)tctParameter.GetAttribute(VALUE_ATTRIBUTE)).AsString().Equals(TCT_VALUE_LEVEL)) ||
-                    (((IAttribute)tctParameter.GetAttribute(VALUE_ATTRIBUTE)).AsString().Equals(FORWARD_PRTY)));
+            return ((tctParameter.GetAttribute(VALUE_ATTRIBUTE).AsString().Equals(TCT_VALUE_LEVEL)) ||
+                    (tctParameter.GetAttribute(VALUE_ATTRIBUTE).AsString().Equals(FORWARD_PRTY)));
         }
 
         private IParameter GetParameter(string parameterID)
@@ -794,7 +794,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                 adcParameter = ramConf.GetParameter(ADC_PARAMETER_NAME);
             }
             #endregion
-            return (((IAttribute)adcParameter.GetAttribute(VALUE_ATTRIBUTE)).AsString().Equals(ADC_CONTINIOUS));
+            return (adcParameter.GetAttribute(VALUE_ATTRIBUTE).AsString().Equals(ADC_CONTINIOUS));
         }
     }
 }
