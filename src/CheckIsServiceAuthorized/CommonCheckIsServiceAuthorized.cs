@@ -675,7 +675,7 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
         {
             bool isContiniousState = false;
             bool globalLoss = false;
-            IAttribute adcValueAttribute = null;
+            IAttribute fluValueAttribute = null;
             if (CommunicationServiceTools != null)
             {
                 globalLoss = CommunicationServiceTools.HasGlobalCommunicationLoss;
@@ -698,12 +698,12 @@ namespace ATV71SystemCommonServices.CheckIsServiceAuthorized
                                 val = communicationServiceTools.ReadFunction(fluParameter);
                                 if (val != null)
                                 {
-                                    adcValueAttribute = fluParameter.GetAttribute(VALUE_ATTRIBUTE);
-                                    adcValueAttribute.ChangeFrom(this, val);
+                                    fluValueAttribute = fluParameter.GetAttribute(VALUE_ATTRIBUTE);
+                                    fluValueAttribute.ChangeFrom(this, val);
                                 }
-                                if (adcValueAttribute != null)
+                                if (fluValueAttribute != null)
                                 {
-                                    isContiniousState = adcValueAttribute.AsString().Equals(FLU_CONTINIOUS);
+                                    isContiniousState = fluValueAttribute.AsString().Equals(FLU_CONTINIOUS);
                                 }
 
 
