@@ -280,7 +280,7 @@ namespace ATV71SystemCommonServices.CommonCheckOperationAllowed
                                     this.GetDeviceName(out comDeviceName,out dtmDeviceName);
                                     AddressMismatchInfo info = new AddressMismatchInfo() { ComAddress = comDeviceAddresValue.ToString(), DtmAddress = dtmAddresValue.ToString(), ComDeviceReference = comDeviceName, DtmDeviceReference = dtmDeviceName };
                                     string returnedDialogValue = "COM";
-                                    object[] response = ((DeviceBrick)(this.m_SystemDevice)).functionManager.DisplayComplexDialogBox("AddressMismatchWarningDialog", new object[] { info });
+                                    object[] response = this.m_SystemDevice.functionManager.DisplayComplexDialogBox("AddressMismatchWarningDialog", new object[] { info });
                                     if (response != null && response.Length > 0 && response[0] is string)
                                     {
                                         returnedDialogValue = response[0] as string;
@@ -322,7 +322,7 @@ namespace ATV71SystemCommonServices.CommonCheckOperationAllowed
                                     this.GetDeviceName(out comDeviceName,out dtmDeviceName);
                                     AddressMismatchInfo info = new AddressMismatchInfo() { ComAddress = comDeviceAddresValue, DtmAddress = dtmAddresValue, ComDeviceReference = comDeviceName, DtmDeviceReference = dtmDeviceName };
                                     string returnedDialogValue = "COM";
-                                    object[] response = ((DeviceBrick)(this.m_SystemDevice)).functionManager.DisplayComplexDialogBox("AddressMismatchWarningDialog", new object[] { info });
+                                    object[] response = this.m_SystemDevice.functionManager.DisplayComplexDialogBox("AddressMismatchWarningDialog", new object[] { info });
                                     if (response != null && response.Length > 0 && response[0] is string)
                                     {
                                         returnedDialogValue = response[0] as string;
@@ -359,7 +359,7 @@ namespace ATV71SystemCommonServices.CommonCheckOperationAllowed
                                     this.GetDeviceName(out comDeviceName,out dtmDeviceName);
                                     AddressMismatchInfo info = new AddressMismatchInfo() { ComAddress = comDeviceAddresValue.ToString(), DtmAddress = dtmAddresValue.ToString(), ComDeviceReference = comDeviceName, DtmDeviceReference = dtmDeviceName };
                                     string returnedDialogValue = "COM";
-                                    object[] response = ((DeviceBrick)(this.m_SystemDevice)).functionManager.DisplayComplexDialogBox("AddressMismatchWarningDialog", new object[] { info });
+                                    object[] response = this.m_SystemDevice.functionManager.DisplayComplexDialogBox("AddressMismatchWarningDialog", new object[] { info });
                                     if (response != null && response.Length > 0 && response[0] is string)
                                     {
                                         returnedDialogValue = response[0] as string;
