@@ -263,13 +263,13 @@ namespace ATV71SystemCommonServices.CommonCheckOperationAllowed
 
                 ParametersManager.Architecture.ParametersManagerBrick parametersManager = this.kernel.ElementsProvider.GetElement<ParametersManager.Architecture.ParametersManagerBrick>(this.kernel.DomainId+"#DEV#Drive#DeviceModule.CD.ParameterModel");
                 IModel configParameters = parametersManager.GetModel("DeviceParameters");
-                IConfiguration nvmConfig = configParameters.GetConfiguration("RAM");
+                IConfiguration ramConfig = configParameters.GetConfiguration("RAM");
 
                 switch (progId)
                 {
                     case "59629A40-285F-11DB-A98B-0800200C9A66": //ModbusSerialDriver class
                         {
-                            UInt16 dtmAddresValue = (UInt16)(nvmConfig.GetParameter("ADD").GetAttribute("Value").AsObject());
+                            UInt16 dtmAddresValue = (UInt16)(ramConfig.GetParameter("ADD").GetAttribute("Value").AsObject());
                             if( connectionInfoArray.Length>0)
                             {
                                 UInt16 comDeviceAddresValue = Convert.ToUInt16(connectionInfoArray[0]);
@@ -304,10 +304,10 @@ namespace ATV71SystemCommonServices.CommonCheckOperationAllowed
                         break;
                     case "59629A41-285F-11DB-A98B-0800200C9A66": // ModbusTCPIPDriver class
                         {
-                            string dtmAddresValue = (((nvmConfig.GetParameter("IPC1").GetAttribute("Value").AsObject()).ToString() + "."
-                                                       + (nvmConfig.GetParameter("IPC2").GetAttribute("Value").AsObject()).ToString()) + "."
-                                                       + (nvmConfig.GetParameter("IPC3").GetAttribute("Value").AsObject()).ToString()) + "."
-                                                       + (nvmConfig.GetParameter("IPC4").GetAttribute("Value").AsObject()).ToString();
+                            string dtmAddresValue = (((ramConfig.GetParameter("IPC1").GetAttribute("Value").AsObject()).ToString() + "."
+                                                       + (ramConfig.GetParameter("IPC2").GetAttribute("Value").AsObject()).ToString()) + "."
+                                                       + (ramConfig.GetParameter("IPC3").GetAttribute("Value").AsObject()).ToString()) + "."
+                                                       + (ramConfig.GetParameter("IPC4").GetAttribute("Value").AsObject()).ToString();
                             if (connectionInfoArray.Length>0 && connectionInfoArray[0] is string)
                             {
                                 string comDeviceAddresValue = (connectionInfoArray[0]).ToString();
@@ -348,7 +348,7 @@ namespace ATV71SystemCommonServices.CommonCheckOperationAllowed
                         break;
                     case "5ACF9421-8950-4D76-845D-0DBA019A4944": //ModbusTCPUMAS class
                         {
-                            UInt16 dtmAddresValue = (UInt16)(nvmConfig.GetParameter("ADCO").GetAttribute("Value").AsObject());
+                            UInt16 dtmAddresValue = (UInt16)(ramConfig.GetParameter("ADCO").GetAttribute("Value").AsObject());
                             if (connectionInfoArray.Length > 0)
                             {
                                 UInt16 comDeviceAddresValue = Convert.ToUInt16(connectionInfoArray[0]);
