@@ -150,7 +150,7 @@ namespace ATV71SystemCommonServices.Topology
         #endregion
 
         #region Drive standard mode
-        private const string DriveAtv71_IsStandardMode = EXPERT_MODE;
+        private const string DriveAtv71_ExpertMode = EXPERT_MODE;
         private const string DriveAtv71_BasicMode = STANDARD_MODE;
         #endregion
 
@@ -809,7 +809,7 @@ namespace ATV71SystemCommonServices.Topology
         private static IEnumerable DriveV11()
         {
             return DriveVxx(DriveAtv71_Reference, new List<string> { Drive_V11_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV11_Standard()
@@ -821,7 +821,7 @@ namespace ATV71SystemCommonServices.Topology
         private static IEnumerable DriveV12()
         {
             return DriveVxx(DriveAtv71_Reference, new List<string> { Drive_V12_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV12_Standard()
@@ -833,7 +833,7 @@ namespace ATV71SystemCommonServices.Topology
         private static IEnumerable DriveV16()
         {
             return DriveVxx(DriveAtv71_Reference, new List<string> { Drive_V16_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV16_Standard()
@@ -845,7 +845,7 @@ namespace ATV71SystemCommonServices.Topology
         private static IEnumerable DriveV25()
         {
             return DriveVxx(DriveAtv71_Reference, new List<string> { Drive_V25_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV25_Standard()
@@ -857,7 +857,7 @@ namespace ATV71SystemCommonServices.Topology
         private static IEnumerable DriveV27()
         {
             return DriveVxx(DriveAtv71_Reference, new List<string> { Drive_V27_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV27_Standard()
@@ -869,7 +869,7 @@ namespace ATV71SystemCommonServices.Topology
         private static IEnumerable DriveV33()
         {
             return DriveVxx(DriveAtv71_Reference, new List<string> { Drive_V33_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV33_Standard()
@@ -881,7 +881,7 @@ namespace ATV71SystemCommonServices.Topology
         private static IEnumerable DriveV57()
         {
             return DriveFusion(DriveAtv71_Fusion_Reference, new List<string> { Drive_V57_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV57_Standard()
@@ -905,7 +905,7 @@ namespace ATV71SystemCommonServices.Topology
         private static IEnumerable DriveV29()
         {
             return DriveVHP(DriveAtv71_VHP_Reference, new List<string> { Drive_V29_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV29_Standard()
@@ -917,7 +917,7 @@ namespace ATV71SystemCommonServices.Topology
         private static IEnumerable DriveV41()
         {
             return DriveWaterColled(DriveAtv71_Water_Cooled_Reference, new List<string> { Drive_V41_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV41_Standard()
@@ -929,7 +929,7 @@ namespace ATV71SystemCommonServices.Topology
         private static IEnumerable DriveV36()
         {
             return DriveSize5A(DriveAtv71_Size5A_Reference, new List<string> { Drive_V36_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV36_Standard()
@@ -941,55 +941,55 @@ namespace ATV71SystemCommonServices.Topology
         private static IEnumerable DriveV13()
         {
             return DriveS383(DriveAtv71_S383_Reference, new List<string> { Drive_V13_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV17()
         {
             return DriveS383(DriveAtv71_S383_Reference, new List<string> { Drive_V17_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV19()
         {
             return DriveS383(DriveAtv71_S383_Reference, new List<string> { Drive_V19_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV24()
         {
             return DriveS383(DriveAtv71_S383_Reference, new List<string> { Drive_V24_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV28()
         {
             return DriveS383(DriveAtv71_S383_Reference, new List<string> { Drive_V28_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV34()
         {
             return DriveS383(DriveAtv71_S383_Reference, new List<string> { Drive_V34_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV59()
         {
             return DriveS383(DriveAtv71_S383_Reference, new List<string> { Drive_V59_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV62()
         {
             return DriveS383(DriveAtv71_S383_Reference, new List<string> { Drive_V62_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV67()
         {
             return DriveV67S383(DriveAtv71_V67S383_Reference, new List<string> { Drive_V67_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV13_Standard()
@@ -1049,13 +1049,13 @@ namespace ATV71SystemCommonServices.Topology
         private static IEnumerable DriveV61()
         {
             return DriveRSX(DriveAtv71_RSX_Reference, new List<string> { Drive_V61_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
 
         private static IEnumerable DriveV65()
         {
             return DriveRSX(DriveAtv71_RSX_Reference, new List<string> { Drive_V65_VERSION },
-                new List<string> { DriveAtv71_IsStandardMode });
+                new List<string> { DriveAtv71_ExpertMode });
         }
         #endregion
 
