@@ -72,7 +72,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
 		#region Contructor
 
 		public CommonCheckTopology(string SERVICE_ID, IDeviceBrick serviceOwner)
-            : base(SERVICE_ID, (IServiceOwner)serviceOwner)
+            : base(SERVICE_ID, serviceOwner)
         {
             systemDevice = (SystemDeviceBrick)serviceOwner;
         }
@@ -101,7 +101,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
                         firmwareVersion = modelRef[2];
                     }
 
-                    if (((DD.SysDev.Architecture.DeviceBrick)systemDevice).SubDevices.Count != 0)
+                    if (systemDevice.SubDevices.Count != 0)
                     {
                         KeyValuePair<TopologyEnum, bool> result = CompareDriveToDeviceTopo();
                         if (!result.Value)
@@ -312,11 +312,11 @@ namespace ATV71SystemCommonServices.CommonIdentification
         private bool ComareAtvImcType()
         {
             bool isMatch = false;
-            IAttribute OB1ATVIMC = ((DD.SysDev.Architecture.DeviceBrick)systemDevice).ParametersManager.GetAttribute("MDL#Topology|CFG#System_Current|CFG#Drive_Current|CFG#RsxOB1_Current|PRM#RsxOB1_Identification|ATB#RsxOB1_ATVIMC_TYPE");
-            IAttribute OB2ATVIMC = ((DD.SysDev.Architecture.DeviceBrick)systemDevice).ParametersManager.GetAttribute("MDL#Topology|CFG#System_Current|CFG#Drive_Current|CFG#RsxOB2_Current|PRM#RsxOB2_Identification|ATB#RsxOB2_ATVIMC_TYPE");
+            IAttribute OB1ATVIMC = systemDevice.ParametersManager.GetAttribute("MDL#Topology|CFG#System_Current|CFG#Drive_Current|CFG#RsxOB1_Current|PRM#RsxOB1_Identification|ATB#RsxOB1_ATVIMC_TYPE");
+            IAttribute OB2ATVIMC = systemDevice.ParametersManager.GetAttribute("MDL#Topology|CFG#System_Current|CFG#Drive_Current|CFG#RsxOB2_Current|PRM#RsxOB2_Identification|ATB#RsxOB2_ATVIMC_TYPE");
 
-            IAttribute driveOB1 = ((DD.SysDev.Architecture.DeviceBrick)systemDevice).ParametersManager.GetAttribute("MDL#Topology|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_O1CT");
-            IAttribute driveOB2 = ((DD.SysDev.Architecture.DeviceBrick)systemDevice).ParametersManager.GetAttribute("MDL#Topology|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_O2CT");
+            IAttribute driveOB1 = systemDevice.ParametersManager.GetAttribute("MDL#Topology|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_O1CT");
+            IAttribute driveOB2 = systemDevice.ParametersManager.GetAttribute("MDL#Topology|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_O2CT");
 
             ushort[] buffer = null;
 
@@ -327,7 +327,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
                 if (OB1ATVIMC != null || OB2ATVIMC != null)
                 {
                     oBServiceTools.ConnectForATVIMC();
-                    buffer  = oBServiceTools.ReadMultipleParameters((ushort)0xF2FE, 1);
+                    buffer  = oBServiceTools.ReadMultipleParameters(0xF2FE, 1);
                     //if OBx present affect default type 'S'
                     if(driveOB1 != null && OB1ATVIMC != null && driveOB1.AsString().CompareTo("72") == 0 && string.IsNullOrEmpty(OB1ATVIMC.AsString()))
                     {
@@ -361,7 +361,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
         private bool TestListOfVGPSupported()
         {
             bool result = false;
-            IAttribute att = ((DD.SysDev.Architecture.DeviceBrick)systemDevice).ParametersManager.GetAttribute(SUPPORTED_VGP);
+            IAttribute att = systemDevice.ParametersManager.GetAttribute(SUPPORTED_VGP);
             List<string> list = (List<string>)att.AsObject();
             List<UInt16> listInt16 = new List<ushort>();
             UInt16 value;
@@ -420,7 +420,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
                 }
                 else
                 {
-                    AttTemp = ((DD.SysDev.Architecture.DeviceBrick)systemDevice).ParametersManager.GetAttribute(topologyTable[IdParam].path);
+                    AttTemp = systemDevice.ParametersManager.GetAttribute(topologyTable[IdParam].path);
                 }
                 string temp = null;
                 if (AttTemp != null)
