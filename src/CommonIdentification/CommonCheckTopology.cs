@@ -86,7 +86,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
 
         protected override object[] DoExecute(params object[] arguments)
         {
-            bool error = true;
+            bool ok = true;
             bool connecte = false;
             try
             {
@@ -117,19 +117,19 @@ namespace ATV71SystemCommonServices.CommonIdentification
                             }
 
                             kernel.ServicesManager.NotifyError(ErrorLevel.Error, additionalInformation);
-                            error = false;
+                            ok = false;
                         }
                         connecte = true;
                     }
                     else
                     {
-                        error = error && TestListOfVGPSupported();
+                        ok = ok && TestListOfVGPSupported();
 
                         if ("0507".Equals(firmwareVersion) && LoadParameterFromRemoteDrive(TopologyEnum.SPN))
                         {
-                            error = topologyTable[TopologyEnum.SPN].remoteDriveValue == 0;
+                            ok = topologyTable[TopologyEnum.SPN].remoteDriveValue == 0;
                         }
-                        if (!error)
+                        if (!ok)
                         {
                             kernel.ServicesManager.NotifyError(ErrorLevel.Error, Properties.Resources.TOPO_MISMATCH);
                         }
@@ -139,12 +139,12 @@ namespace ATV71SystemCommonServices.CommonIdentification
                 }
                 else
                 {
-                    error = false;
+                    ok = false;
                 }
             }
             catch (System.Exception )
             {
-                error = false;
+                ok = false;
                 kernel.ServicesManager.NotifyError(ErrorLevel.Error, Properties.Resources.DEFAULT_CONNEXION);
 
             }
@@ -153,7 +153,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
                 if (CommunicationServiceTools.IsConnected)
 				    CommunicationServiceTools.Disconnect();
             }
-           return new object[] { error, connecte };
+           return new object[] { ok, connecte };
          }
         private KeyValuePair<TopologyEnum, bool> CompareDriveToDeviceTopo()
         {
