@@ -45,7 +45,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
         {
             try
             {
-                object userconnectionInfo = ((object[])device.ProtocolsManager.GetUserConnectionInfoAsObjects())[0];
+                object userconnectionInfo = device.ProtocolsManager.GetUserConnectionInfoAsObjects()[0];
                 object[] returnValues = device.ProtocolsManager.Connect(true, userconnectionInfo, null, null, null, _CommunicationRequestTimeOut);
                 connectionId = (string)returnValues[0];
             }
