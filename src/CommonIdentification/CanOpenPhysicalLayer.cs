@@ -46,7 +46,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
             try
             {
                 object userconnectionInfo = device.ProtocolsManager.GetUserConnectionInfoAsObjects()[0];
-                object[] returnValues = device.ProtocolsManager.Connect(true, userconnectionInfo, null, null, null, _CommunicationRequestTimeOut);
+                object[] returnValues = device.ProtocolsManager.Connect(_IsPhysicalRequest, userconnectionInfo, null, null, null, _CommunicationRequestTimeOut);
                 connectionId = (string)returnValues[0];
             }
             catch (Exception )
@@ -68,7 +68,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
             {
                 try
                 {
-                    object[] returnValues = device.ProtocolsManager.Disconnect(true, connectionId, _CommunicationRequestTimeOut);
+                    object[] returnValues = device.ProtocolsManager.Disconnect(_IsPhysicalRequest, connectionId, _CommunicationRequestTimeOut);
                     // ensures correct disconnection
                     success = ((string)returnValues[0] == connectionId);
                 }
