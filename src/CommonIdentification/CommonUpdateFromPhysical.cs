@@ -139,7 +139,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
         {
             IAttribute o1ConfigType = systemDevice.ParametersManager.GetAttribute("MDL#Topology|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_O1CT");
             IAttribute o2ConfigType = systemDevice.ParametersManager.GetAttribute("MDL#Topology|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_O2CT");
-            ushort[] overruningCurrentValue = null;
+            ushort[] atvImcType = null;
             RsxDtm.OB.DeviceServices.OBServiceTools OBServiceTools = new RsxDtm.OB.DeviceServices.OBServiceTools(base.Owner);
             try
             {
@@ -147,14 +147,14 @@ namespace ATV71SystemCommonServices.CommonIdentification
                 {
                     OBServiceTools.ConnectForATVIMC();
                     //read server type
-                    overruningCurrentValue = OBServiceTools.ReadMultipleParameters(62206, 1);//ATVIMCTYPE
+                    atvImcType = OBServiceTools.ReadMultipleParameters(62206, 1);//ATVIMCTYPE
                     if (o1ConfigType != null && o1ConfigType.AsString().CompareTo("72") == 0)
                     {
-                        UpdateOBInformationToProject("MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|CFG#RsxOB1_Temp|PRM#RsxOB1_Identification|ATB#RsxOB1_ATVIMC_TYPE", char.ConvertFromUtf32(overruningCurrentValue[0]));
+                        UpdateOBInformationToProject("MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|CFG#RsxOB1_Temp|PRM#RsxOB1_Identification|ATB#RsxOB1_ATVIMC_TYPE", char.ConvertFromUtf32(atvImcType[0]));
                     }
                     else
                     {
-                        UpdateOBInformationToProject("MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|CFG#RsxOB2_Temp|PRM#RsxOB2_Identification|ATB#RsxOB2_ATVIMC_TYPE", char.ConvertFromUtf32(overruningCurrentValue[0]));
+                        UpdateOBInformationToProject("MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|CFG#RsxOB2_Temp|PRM#RsxOB2_Identification|ATB#RsxOB2_ATVIMC_TYPE", char.ConvertFromUtf32(atvImcType[0]));
                     }
                 }
             }
