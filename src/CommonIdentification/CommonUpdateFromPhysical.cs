@@ -225,7 +225,6 @@ namespace ATV71SystemCommonServices.CommonIdentification
 
             if ((AlDataTable != null) && (AlDataTable.Length == CommonIdentificationServiceTools._ZallanexIdentificationReturnTableLength))//array returned from CommonIdentificationServiceTools.ZallanexIdentification
             {
-                string visibleReference = AlDataTable[0];
                 string displayDriveReference = AlDataTable[1];
                 string productVersion = AlDataTable[2];
                 if (!string.IsNullOrEmpty(productVersion) && "0309".Equals(productVersion))
@@ -377,7 +376,6 @@ namespace ATV71SystemCommonServices.CommonIdentification
 		/// <param name="cataLogVersion"> This parameter is the Catalog Version extracted from Product Version</param>
         private void UpdateCatalogVersion(string productVersion, ref string cataLogVersion)
         {
-            string resultVersion = string.Empty;
             switch (productVersion)
             {
                 case "0303":
