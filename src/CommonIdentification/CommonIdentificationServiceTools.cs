@@ -151,7 +151,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
         /// Umas file packet size default value.
         /// </summary>
         /// <value>packet size = 118 bytes.</value>
-        protected ushort umasFilePacketSize = 118;
+        protected ushort umasFilePacketSize = _DefaultUmasFilePacketSize;
         protected ServiceTools CommunicationServiceTools
         {
             get { return communicationServiceTools; }
