@@ -50,7 +50,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
         internal static string ReadRegister(ServiceTools tools, UInt16 address)
         {
             object[] answer = tools.ProtocolsManager.ExecuteCommunicationService(
-                "READ_PARAMETER", new object[] { tools.ConnectionId, address, 1, 30000 });
+                "READ_PARAMETER", new object[] { tools.ConnectionId, address, 1, CommonIdentificationServiceTools._CommunicationRequestTimeOut });
             if (answer == null || answer.Length < 2)
             {
                 return null;
