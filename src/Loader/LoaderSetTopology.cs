@@ -216,7 +216,7 @@ namespace ATV71SystemCommonServices.Loader
 
         private void SaveIdentificationParamter(IAttribute attribute)
         {
-            switch (((IElement)attribute).Id)
+            switch (attribute.Id)
                 {
                     case "Drive_NCV":
                         NCV_Paramter_Value = attribute.AsString();
