@@ -166,11 +166,11 @@ namespace ATV71SystemCommonServices.Loader
                    int componentValue = compatibilityTable[index + 1];
 
                     string componentPath = _DicoCompatibilityAttributes[componentAddress];
-                    IAttribute srcAttribute = systemDevice.ParametersManager.GetAttribute(componentPath);
-                    srcAttribute.ChangeFrom(this, componentValue);
+                    IAttribute componentAttribute = systemDevice.ParametersManager.GetAttribute(componentPath);
+                    componentAttribute.ChangeFrom(this, componentValue);
 
                     //AutomaticTolerance to be used at loading
-                    SaveIdentificationParamter(srcAttribute);
+                    SaveIdentificationParamter(componentAttribute);
   
                 }
 
@@ -195,9 +195,9 @@ namespace ATV71SystemCommonServices.Loader
                 if (VGP_Paramter_Value == "11" && SPN_Paramter_Value == "383")
                 {
                      string components_NCVE_Path = _DicoCompatibilityAttributes[_NCVE_Address];
-                     IAttribute srcAttribute_NCVE = systemDevice.ParametersManager.GetAttribute(components_NCVE_Path);
-                     srcAttribute_NCVE.ChangeFrom(this, 0);
-                    SaveIdentificationParamter(srcAttribute_NCVE);
+                     IAttribute componentAttribute_NCVE = systemDevice.ParametersManager.GetAttribute(components_NCVE_Path);
+                     componentAttribute_NCVE.ChangeFrom(this, 0);
+                    SaveIdentificationParamter(componentAttribute_NCVE);
                 }
 
                 CopyAttribute(_DisplayedReference_Path, _Reference_Path);
