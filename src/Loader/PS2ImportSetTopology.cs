@@ -264,7 +264,6 @@ namespace ATV71SystemCommonServices.Loader
             if (success)
             {
                 string trimmedDeviceVersion = GetTrimmedDeviceVersion(deviceVersion);
-                string deviceCatalogVersion = GetDeviceCatalogVersion(trimmedDeviceVersion);
                 string referencePath = GetDeviceReferencePath(trimmedDeviceVersion);
                 CopyAttribute(referencePath, _DisplayedReference_Path);
                 CopyAttribute(_Version_Path, DRIVE_PRODUCT_VERSION);
