@@ -491,10 +491,10 @@ namespace ATV71SystemCommonServices.Loader
                     IAttribute lOBCardType = systemDevice.ParametersManager.GetAttribute(cardType);
                     if (lOBCardType != null && !string.IsNullOrEmpty(optionBoardModule.ModuleSubType))
                     {
-                        int i;
-                        if (Int32.TryParse(optionBoardModule.ModuleSubType, out i))
+                        int cardTypeNumber;
+                        if (Int32.TryParse(optionBoardModule.ModuleSubType, out cardTypeNumber))
                         {
-                            if (IsOptionBoardSupported(i))
+                            if (IsOptionBoardSupported(cardTypeNumber))
                             {
                                 lOBCardType.ChangeFrom(this, optionBoardModule.ModuleSubType);
                             }
@@ -517,7 +517,7 @@ namespace ATV71SystemCommonServices.Loader
                         }
                         if (lOBName != null && !string.IsNullOrEmpty(optionBoardModule.Name))
                         {
-                            lOBName.ChangeFrom(this, dictionaryOfSupportedOptionCardTypesAndNames[i]);
+                            lOBName.ChangeFrom(this, dictionaryOfSupportedOptionCardTypesAndNames[cardTypeNumber]);
                         }
                     }
                 }
