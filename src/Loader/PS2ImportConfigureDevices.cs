@@ -99,7 +99,7 @@ namespace ATV71SystemCommonServices.Loader
         {
             
             bool result = true;
-            Ps2ParametersManager.IPs2ParametersManagerPort PM0 = null;
+            Ps2ParametersManager.IPs2ParametersManagerPort parameterManager = null;
             try
             {
     
@@ -120,8 +120,8 @@ namespace ATV71SystemCommonServices.Loader
          
             IModel model=this.deviceBrick.ParametersManager.GetModel(_ConfigModelId);
             IConfiguration RAM=model.GetConfiguration("RAM");
-            PM0 = (((DD.SysDev.Architecture.DeviceBrick)this.deviceBrick).ParametersManager as Ps2ParametersManager.IPs2ParametersManagerPort);
-            PM0.DisableConsistency();
+            parameterManager = (((DD.SysDev.Architecture.DeviceBrick)this.deviceBrick).ParametersManager as Ps2ParametersManager.IPs2ParametersManagerPort);
+            parameterManager.DisableConsistency();
           
             string arg = String.Empty;
             
@@ -309,7 +309,7 @@ namespace ATV71SystemCommonServices.Loader
             foreach (LoaderConfigWrapperData loaderConfigWrapperArgument in allLoaderConfigurations)
             {
                 confId = ((Ps2ParametersManager.Ps2ParametersManagerBrick.eConfId)(int.Parse(loaderConfigWrapperArgument.ConfigName)));
-                PM0.SetActiveConfiguration(confId);
+                parameterManager.SetActiveConfiguration(confId);
 
                 foreach (KeyValuePair<string, byte[]> keyValue in loaderConfigWrapperArgument.ConfigFiles)
                 {
@@ -332,9 +332,9 @@ namespace ATV71SystemCommonServices.Loader
                 UpdateParameterPersonalizationDetails(parameterPersonalizationList, model);
             }
             
-            PM0.SetActiveConfiguration(Ps2ParametersManager.Ps2ParametersManagerBrick.eConfId.DefaultConfId);
-            PM0.EnableConsistency();
-            PM0.UpdateParameters();
+            parameterManager.SetActiveConfiguration(Ps2ParametersManager.Ps2ParametersManagerBrick.eConfId.DefaultConfId);
+            parameterManager.EnableConsistency();
+            parameterManager.UpdateParameters();
             CopyAttributeFromTopologyIntoParameterModel(_PRT);
             CopyAttributeFromTopologyIntoParameterModel(_TBHT);
             CopyAttributeFromTopologyIntoParameterModel(_VFD);
@@ -343,10 +343,10 @@ namespace ATV71SystemCommonServices.Loader
             catch (Exception) 
             {
                 result = false;
-                if (PM0 != null)
+                if (parameterManager != null)
                 {
-                    PM0.SetActiveConfiguration(Ps2ParametersManager.Ps2ParametersManagerBrick.eConfId.DefaultConfId);
-                    PM0.EnableConsistency();
+                    parameterManager.SetActiveConfiguration(Ps2ParametersManager.Ps2ParametersManagerBrick.eConfId.DefaultConfId);
+                    parameterManager.EnableConsistency();
                 }
             }
 
