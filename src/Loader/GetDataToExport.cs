@@ -126,9 +126,9 @@ namespace ATV71SystemCommonServices.Loader
                 int configId = (int)configurationId;
                 cw.ConfigName = configId.ToString();
                 ps2ParametersManager.SetActiveConfiguration(configurationId);
-                foreach (string fileName1 in filenames)
+                foreach (string listedFileName in filenames)
                 {
-                    string fileName = fileName1;
+                    string fileName = listedFileName;
                     if (fileName == _UmasDisplayName)
                     {
                         fileName = String.Format(_UmasDisplayNameForPM, configurationId);
@@ -138,7 +138,7 @@ namespace ATV71SystemCommonServices.Loader
                         // Retrieves the file content
                         byte[] content = configModel.GetFileContent(fileName, _ConfigFilesVersion);
                         string strcontent = HexaTool.ByteArrayToHexaString(content);
-                        cw.ConfigFiles.Add(fileName1, strcontent);
+                        cw.ConfigFiles.Add(listedFileName, strcontent);
                     }
                 }
                 structure.Configuration.Add(cw);
