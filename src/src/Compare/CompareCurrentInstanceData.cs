@@ -228,7 +228,7 @@ namespace ATV71SystemCommonServices.src.Compare
 
                             if (editComparedValueAttribute != null && editValueAttribute != null)
                             {                                
-                                string mnemo = ((IAttribute)parameter.GetAttribute(MNEMO_ATT_NAME)).AsString();
+                                string mnemo = parameter.GetAttribute(MNEMO_ATT_NAME).AsString();
 
                                 if (!String.IsNullOrEmpty(mnemo))
                                 {
@@ -312,7 +312,7 @@ namespace ATV71SystemCommonServices.src.Compare
             else if (DOWNLOAD_COMPARE.Equals(compareMode))
             {
                 //getting active configuration of devices and comparing to Conf0
-                ConfigurationTools.ConfigurationId confId = ConfigurationTools._GetDriveActiveConfiguration(this.serviceToolsModbus, (IParametersManagerPort)this.ps2ParameterManagerBrick);
+                ConfigurationTools.ConfigurationId confId = ConfigurationTools._GetDriveActiveConfiguration(this.serviceToolsModbus, this.ps2ParameterManagerBrick);
                 this.chosenConfiguration = confId.ToString();
             }
 
