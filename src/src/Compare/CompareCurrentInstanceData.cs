@@ -73,7 +73,6 @@ namespace ATV71SystemCommonServices.src.Compare
 
         protected override object[] DoExecute(params object[] arguments)
         {
-            object[] result = null;
             //affecting
             subDeviceParameters = new List<IParameter>();
             //loading XML document for input parameter
@@ -146,7 +145,7 @@ namespace ATV71SystemCommonServices.src.Compare
                 arguments[3] = isDifferences ? 1 : 0;
             }
             //returning result of executing method
-            return result = new object[] { !isDifferences };
+            return new object[] { !isDifferences };
         }
         #endregion Service implementation
 
