@@ -54,8 +54,8 @@ namespace ATV71SystemCommonServices.src.Compare
          List<IParameter> subDeviceParameters;
         private IPs2ParametersManagerPort ps2ParameterManagerBrick;
         private readonly ServiceToolsModbus serviceToolsModbus;
-        private string activeConfiguration = "Conf0";
-        private string chosenConfiguration = "Conf0";
+        private string activeConfiguration = CONFIGURATION0;
+        private string chosenConfiguration = CONFIGURATION0;
         #endregion Fields
 
         #region Constructors
