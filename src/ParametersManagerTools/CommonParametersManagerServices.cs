@@ -309,7 +309,6 @@ namespace ATV71SystemCommonServices.ParametersManagerTools
 
                 if(parameterCHAx != null && otherParameterCHAx != null)
                 {
-                    string parameterCHAxNewValue = newEditModeValue;
                     IExtendedAttribute otherCHAxValue = otherParameterCHAx.GetAttribute(ATTRIB_VALUE);
                     string otherCHAxValueString = base.GetEditModeValueOfAttribute(otherCHAxValue);
 
@@ -319,11 +318,11 @@ namespace ATV71SystemCommonServices.ParametersManagerTools
                         string noStringValue = relatedAttributeAsParameterEnum.GetDisplayedValueFromCode("NO");
                         if (!(
                              // out the test if two value contains no (no conflict possible, no error)
-                             string.Equals(parameterCHAxNewValue, noStringValue) ||
+                             string.Equals(newEditModeValue, noStringValue) ||
                              string.Equals(otherCHAxValueString, noStringValue))
                              )
                         {
-                            result = !string.Equals(parameterCHAxNewValue, otherCHAxValueString);
+                            result = !string.Equals(newEditModeValue, otherCHAxValueString);
                         }
                     }
 
